@@ -1,0 +1,44 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Zallevia.CPX.Control.View
+{
+    /// <summary>
+    /// Interaction logic for IOView.xaml
+    /// </summary>
+    public partial class IOView : UserControl
+    {
+        private CPXSystem _CpxSystem;
+
+        public CPXSystem CpxSystem
+        {
+            get { return _CpxSystem; }
+            // Each assignment subscribes to the new system's Modules list; earlier systems stay
+            // subscribed, and a null value would throw.
+            set
+            {
+                _CpxSystem = value;
+                _CpxSystem.Modules.ListChanged += Modules_ListChanged;
+            }
+        }
+
+        public IOViewDetailsVM Inputs { get; set; }
+        public IOViewDetailsVM Outputs { get; set; }
+
+        public IOView()
+        {
+            InitializeComponent();
+            Inputs = new IOViewDetailsVM(IOViewIOType.Input);
+            Outputs = new IOViewDetailsVM(IOViewIOType.Output);
+            // The view binds to itself, so the XAML reaches Inputs and Outputs directly.
+            DataContext = this;
+        }
+
+
+        private void Modules_ListChanged(SelectableList<ModuleInstance> list)
+        {
+            Inputs.Update(list);
+            Outputs.Update(list);
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using Zallevia.CPX.Control.Resources;
+namespace Zallevia.CPX.Control
+{
+    /// <summary>
+    /// Shows and parses the channel value as an unsigned decimal integer limited to the channel's
+    /// bit width.
+    /// </summary>
+    public class IOChannelFormatUnsignedInt : IIOChannelFormat
+    {
+        public string GetEditText(Model.IOChannel channel)
+        {
+            return channel.Value.ToString();
+        }
+
+        public void SetEditText(Model.IOChannel channel, string value)
+        {
+            ulong val_u;
+
+            // All bits below Size set; for Size 8 this gives 255. The input must not exceed it.
+            ulong mask = ~(ulong.MaxValue << channel.Size);
+
+            if (ulong.TryParse(value, out val_u) && val_u <= mask)
+            {
+                channel.Value = val_u;
+            }
+            else
+            {
+                throw new InvalidValueException(string.Format(CpxStrings._RangeInputError, 0, mask));
+            }
+        }
+
+        public string GetDisplayText(Model.IOChannel channel)
+        {
+            return channel.Value.ToString();
+        }
+    }
+}
