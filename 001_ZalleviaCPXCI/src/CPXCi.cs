@@ -237,8 +237,8 @@ namespace Zallevia.CPX.CI
 
     public enum CIForceMode
     {
-        disabled = 0,
-        enabled = 1
+        Disabled = 0,
+        Enabled = 1
     }
 
     public enum CIIdleMode
@@ -394,6 +394,56 @@ namespace Zallevia.CPX.CI
         public int FollowingAffectedChannels;
     }
 
+    /// <summary>
+    /// The diagnosis of the whole system (DS): status, the first module with an error and its
+    /// error number.
+    /// </summary>
+    public class SystemDiagnosis
+    {
+        public int Status;
+        public int ModuleNumber;
+        public int ErrorNumber;
+    }
+
+    /// <summary>
+    /// The diagnosis of one module (DM): channel info (bits 0-5 channel, bits 6-7 the kind of
+    /// error) and the error number (0 none, 1 to 127 warning, above 127 error).
+    /// </summary>
+    public class ModuleDiagnosis
+    {
+        public ModuleDiagnosis(int channelInfo, int errorNumber)
+        {
+            Channel = channelInfo & 0x3F;
+            ErrorType = (ModuleError)((channelInfo >> 6) & 0x03);
+            ErrorNumber = errorNumber;
+        }
+
+        public int Channel { get; private set; }
+        public ModuleError ErrorType { get; private set; }
+        public int ErrorNumber { get; private set; }
+    }
+
+    /// <summary>
+    /// One CP module attached to a CPI module: its line, its slot on the line and its type code
+    /// (0 = empty slot).
+    /// </summary>
+    public struct CICPModuleData
+    {
+        public int Line;
+        public int Slot;
+        public int TypeCode;
+    }
+
+    /// <summary>
+    /// Thrown when the device does not answer in time.
+    /// </summary>
+    public class CITimeoutException : Exception
+    {
+        public CITimeoutException() { }
+        public CITimeoutException(string message) : base(message) { }
+        public CITimeoutException(string message, Exception innerException) : base(message, innerException) { }
+    }
+
     public struct CITraceStatus
     { 
         /// <summary>
@@ -539,9 +589,9 @@ namespace Zallevia.CPX.CI
 
                 if (c.Send("TD", out result))
                 {
-                    // The TD reply is split on '=', and the three values that result are copied
-                    // into block[5] to block[7].
-                    byte[] data = result.Split("=".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Select(x => byte.Parse(x)).ToArray();
+                    // The TD reply "a,b,c" is split on ',' (and '='), and the three values that
+                    // result are copied into block[5] to block[7].
+                    byte[] data = result.Split(",=".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Select(x => byte.Parse(x)).ToArray();
                     CITools.CopyValues<byte>(data, ref block[5], ref block[6], ref block[7]);
                 }
                 else
@@ -553,7 +603,7 @@ namespace Zallevia.CPX.CI
             {
             }
             // This line is reached only when an exception was caught.
-            return true;
+            return false;
         }
 
         /// <summary>

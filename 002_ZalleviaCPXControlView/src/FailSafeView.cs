@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Zallevia.CPX;
+using Zallevia.CPX.Control.Model;
 using Zallevia.CPX.Control.View.PropertyEditorVMs;
 
 namespace Zallevia.CPX.Control.View

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Linq;
+using Zallevia.CPX.Control.View.PropertyEditorVMs;
 
 namespace Zallevia.CPX.Control.View
 {

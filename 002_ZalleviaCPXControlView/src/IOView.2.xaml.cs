@@ -29,10 +29,4 @@ namespace Zallevia.CPX.Control.View
     /// <param name="relativeTo">Dependency property to be converted.</param>
     /// <returns>Converted windows point of the specified dependency property.</returns>
     internal delegate Point GetMousePosition(IInputElement relativeTo);
-
-    /// <summary>
-    /// The event handler for a module event.
-    /// </summary>
-    /// <param name="module">Module instance that has raised the event.</param>
-    public delegate void ModuleEventHandler(ModuleInstance module);
 }

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -18,7 +19,7 @@ namespace Zallevia.CPX.Control.View
             set
             {
                 _CpxSystem = value;
-                _CpxSystem.Modules.ListChanged += Modules_ListChanged;
+                _CpxSystem.Modules.CollectionChanged += Modules_CollectionChanged;
             }
         }
 
@@ -35,10 +36,10 @@ namespace Zallevia.CPX.Control.View
         }
 
 
-        private void Modules_ListChanged(SelectableList<ModuleInstance> list)
+        private void Modules_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            Inputs.Update(list);
-            Outputs.Update(list);
+            Inputs.Update(_CpxSystem.Modules);
+            Outputs.Update(_CpxSystem.Modules);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Linq;
+using Zallevia.CPX.Control.View.PropertyEditorVMs;
 
 namespace Zallevia.CPX.Control.View
 {
@@ -24,7 +25,7 @@ namespace Zallevia.CPX.Control.View
         /// <summary>
         /// Rebuilds both collections from scratch whenever the module list changes.
         /// </summary>
-        public void Update(SelectableList<ModuleInstance> list)
+        public void Update(ModuleList list)
         {
             Modules.Clear();
             Bytes.Clear();

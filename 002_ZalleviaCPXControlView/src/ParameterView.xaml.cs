@@ -123,7 +123,7 @@ namespace Zallevia.CPX.Control.View
                                 sectionOutputs.Items.Add(PropertyEditorTools.GetParameterPropertyControl(parameter));
                             }
                             break;
-                        case CPXIniParamType.Register:
+                        case CPXIniParamType.Module:
                             {
                                 sectionModule.Items.Add(PropertyEditorTools.GetParameterPropertyControl(parameter));
                             }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -14,7 +16,7 @@ namespace Zallevia.CPX.Control.View
         private ContentControl dragElement;
         private ContentControl dropElement;
         private FieldPosition dropElementSide;
-        private SelectableList<ModuleInstance> modulList;
+        private ModuleList modulList;
         private CPXSystem _CpxSystem;
 
         public SystemViewGraphic()
@@ -49,8 +51,8 @@ namespace Zallevia.CPX.Control.View
                 // The setter assumes the value is not null. Each assignment adds another set of
                 // list and key handlers.
                 this.modulList = value.Modules;
-                this.modulList.ListChanged += new SelectableList<ModuleInstance>.SelectableListChangedHandler(modulList_ListChanged);
-                this.modulList.SelectedItemChanged += new SelectableList<ModuleInstance>.SelectableItemChangedHandler(modulList_SelectedItemChanged);
+                this.modulList.CollectionChanged += new NotifyCollectionChangedEventHandler(modulList_CollectionChanged);
+                value.PropertyChanged += new PropertyChangedEventHandler(CpxSystem_PropertyChanged);
                 // Passing true for handledEventsToo means the arrow and Delete keys still arrive
                 // after a child control such as the ListBox has handled them.
                 this.AddHandler(Keyboard.KeyDownEvent, new KeyEventHandler(grid_KeyDown), true);
@@ -58,14 +60,15 @@ namespace Zallevia.CPX.Control.View
             }
         }
        
-        private void modulList_ListChanged(SelectableList<ModuleInstance> list)
+        private void modulList_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             this.updateListBox();
         }
 
-        void modulList_SelectedItemChanged(SelectableList<ModuleInstance> list, ModuleInstance item)
+        void CpxSystem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            this.listBox.SelectedItem = item;
+            if (e.PropertyName == "SelectedModule")
+                this.listBox.SelectedItem = _CpxSystem.SelectedModule;
         }
 
         #region Events
@@ -77,7 +80,7 @@ namespace Zallevia.CPX.Control.View
 
             if (dragElement != null)
             {
-                this.modulList.SelectedItem = dragElement.Content as ModuleInstance;
+                this._CpxSystem.SelectedModule = dragElement.Content as ModuleInstance;
             }
         }
 
@@ -135,23 +138,23 @@ namespace Zallevia.CPX.Control.View
                 case Key.Down:
                 case Key.MediaNextTrack:
                     // Stops at both ends instead of wrapping around.
-                    if (this.modulList.SelectedIndex < this.modulList.Count - 1)
+                    if (this._CpxSystem.SelectedModuleIndex < this.modulList.Count - 1)
                     {
-                        this.modulList.SelectedIndex++;
+                        this._CpxSystem.SelectedModule = this.modulList[this._CpxSystem.SelectedModuleIndex + 1];
                     }
                     break;
                 case Key.Left:
                 case Key.Up:
                 case Key.MediaPreviousTrack:
-                    if (this.modulList.SelectedIndex > 0)
+                    if (this._CpxSystem.SelectedModuleIndex > 0)
                     {
-                        this.modulList.SelectedIndex--;
+                        this._CpxSystem.SelectedModule = this.modulList[this._CpxSystem.SelectedModuleIndex - 1];
                     }
                     break;
                 case Key.Delete:
                     // Removes the currently selected item. When nothing is selected, this passes
                     // null to Remove.
-                    this.modulList.Remove(this.modulList.SelectedItem);
+                    this.modulList.Remove(this._CpxSystem.SelectedModule);
                     break;
             }
         }
@@ -256,7 +259,7 @@ namespace Zallevia.CPX.Control.View
             {
                 // Dropped outside any item, so the new module is appended at the end.
                 modulList.Add(this.dragElement.Content as ModuleInstance);
-                this.modulList.SelectedItem = this.dragElement.Content as ModuleInstance;
+                this._CpxSystem.SelectedModule = this.dragElement.Content as ModuleInstance;
             }
             else
             {
@@ -271,7 +274,7 @@ namespace Zallevia.CPX.Control.View
 
                 this.modulList.Insert(dropIndex, dragElement.Content as ModuleInstance);
 
-                this.modulList.SelectedItem = this.dragElement.Content as ModuleInstance;
+                this._CpxSystem.SelectedModule = this.dragElement.Content as ModuleInstance;
             }
 
             this.cancelOperation();
@@ -310,7 +313,7 @@ namespace Zallevia.CPX.Control.View
                 this.modulList.Remove(dragedElement as ModuleInstance);
                 this.modulList.Insert(dropIndex, dragedElement as ModuleInstance);
     
-                this.modulList.SelectedItem = dragedElement as ModuleInstance;
+                this._CpxSystem.SelectedModule = dragedElement as ModuleInstance;
             }
 
             this.cancelOperation();

@@ -1,5 +1,5 @@
-using CPXControl;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -45,18 +45,19 @@ namespace Zallevia.CPX.Control.View
             set
             {
                 _CpxSystem = value;
-                CpxSystem.Modules.ListChanged += new SelectableList<ModuleInstance>.SelectableListChangedHandler(Modules_ListChanged);
-                CpxSystem.Modules.SelectedItemChanged += new SelectableList<ModuleInstance>.SelectableItemChangedHandler(Modules_SelectedItemChanged);
+                CpxSystem.Modules.CollectionChanged += new NotifyCollectionChangedEventHandler(Modules_CollectionChanged);
+                CpxSystem.PropertyChanged += new PropertyChangedEventHandler(CpxSystem_PropertyChanged);
                 // Raises the Data change once so the grid rebinds to the newly assigned system.
-                Modules_ListChanged(CpxSystem.Modules);
+                Modules_CollectionChanged(CpxSystem.Modules, null);
             }
         }
 
-        void Modules_SelectedItemChanged(SelectableList<ModuleInstance> list, ModuleInstance item){
-            dataGrid.SelectedItem = item;
+        void CpxSystem_PropertyChanged(object sender, PropertyChangedEventArgs e){
+            if (e.PropertyName == "SelectedModule")
+                dataGrid.SelectedItem = CpxSystem.SelectedModule;
         }
 
-        private void Modules_ListChanged(SelectableList<ModuleInstance> list)
+        private void Modules_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if(PropertyChanged != null)
                 PropertyChanged(this, new PropertyChangedEventArgs("Data"));
@@ -65,10 +66,10 @@ namespace Zallevia.CPX.Control.View
         private void dataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Skips the update when both indices already match, so a selection pushed in from
-            // Modules_SelectedItemChanged is not sent back. An index of -1 means no row is
+            // CpxSystem_PropertyChanged is not sent back. An index of -1 means no row is
             // selected.
-            if (CpxSystem.Modules.SelectedIndex != dataGrid.SelectedIndex && dataGrid.SelectedIndex != -1 )
-                CpxSystem.Modules.Select(CpxSystem.Modules[dataGrid.SelectedIndex]);
+            if (CpxSystem.SelectedModuleIndex != dataGrid.SelectedIndex && dataGrid.SelectedIndex != -1 )
+                CpxSystem.SelectedModule = CpxSystem.Modules[dataGrid.SelectedIndex];
         }
 
         private void dataGrid_LoadingRow(object sender, DataGridRowEventArgs e)
@@ -91,7 +92,7 @@ namespace Zallevia.CPX.Control.View
         private void userControl_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Delete)
-                CpxSystem.Modules.Remove(CpxSystem.Modules.SelectedItem);            
+                CpxSystem.Modules.Remove(CpxSystem.SelectedModule);            
         }
     }
 }

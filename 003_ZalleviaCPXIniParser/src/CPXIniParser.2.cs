@@ -311,6 +311,10 @@ namespace Zallevia.CPX.IniParser
 
                     //... set the classid
                     mod.ClassID = sec.ReadIntWithDefault("Class",-1);
+                    mod.MaxInputs = sec.ReadIntWithDefault("MaxInputs", 64);
+                    text = sec.ReadKey("Family").Trim('"');
+                    mod.IsCPXModule = text == "CPX";
+                    mod.IsCPXEModule = text == "CPX-E";
 
                     // Channels(i) has the form "name", a, b, c, d. When Channels(1) is missing,
                     // one placeholder channel "-" with all zeros is used, so every kept module has
@@ -341,12 +345,7 @@ namespace Zallevia.CPX.IniParser
                         text = text.Substring(subtext.Length + 3);
                         modText.Add("gb", subtext.Trim());
 
-                        // The second read also uses "gb" and not "de", so both languages get the
-                        // same text. In the placeholder case it reads the empty entry again, and
-                        // Substring on it throws.
-                        text = sec.ReadKey("Channels(" + i + ")", "gb");
-                        subtext = text.Substring(1, text.IndexOf("\",") - 1);
-                        text = text.Substring(subtext.Length + 3);
+                        // Both languages get the same text.
                         modText.Add("de", subtext.Trim());
 
                         temps = text.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
@@ -811,7 +810,7 @@ namespace Zallevia.CPX.IniParser
                         {
                             text.Add(lang, section.ReadKey("Text(" + idx + ")", lang, false).Trim('"'));
                         }
-                        table.Items.Add(new CPXIniParamTextEntry(idx, text));
+                        table.Items.Add(new CPXIniParamTextEntry((int)idx, text));
                     }
                     tables.Add(table);
                 }
@@ -929,10 +928,9 @@ namespace Zallevia.CPX.IniParser
                         if (text == "")
                             break;
                         // Splitting on every comma means a label containing a comma is cut at its
-                        // first comma. A label with surrounding spaces keeps them, because only
-                        // quotes are trimmed.
+                        // first comma.
                         temps = text.Split(new char[] {','});
-                        info.Add(new CPXIniUnitInfo(unitId, Convert.ToInt32(temps[0]), Convert.ToInt32(temps[1]),Convert.ToInt32(temps[2]), temps[3].Trim("\"".ToCharArray())));
+                        info.Add(new CPXIniUnitInfo(unitId, Convert.ToInt32(temps[0]), Convert.ToInt32(temps[1]),Convert.ToInt32(temps[2]), temps[3].Trim().Trim("\"".ToCharArray())));
                         i++;
                     }
                     units.Add(new CPXIniUnit(unitId, info));

@@ -150,7 +150,22 @@ namespace Zallevia.CPX.IniParser
 
         public List<string> ExcludeFrom { get; set; }
 
+        /// <summary>
+        /// Bus nodes and controllers (Class 5, 6, 8 and 9) are masters of the terminal.
+        /// </summary>
+        public bool IsMasterModule { get { return ClassID == 5 || ClassID == 6 || ClassID == 8 || ClassID == 9; } }
+        public bool IsPneumaticInterface { get { return ClassID == 4; } }
 
+        /// <summary>
+        /// Family key of the section: "CPX" or "CPX-E"; without it the module is of neither.
+        /// </summary>
+        public bool IsCPXModule { get; set; }
+        public bool IsCPXEModule { get; set; }
+
+        /// <summary>
+        /// Input capacity of a master in bytes (key MaxInputs, default 64).
+        /// </summary>
+        public int MaxInputs { get; set; }
 
     }
 
@@ -428,13 +443,13 @@ namespace Zallevia.CPX.IniParser
         /// <summary>
         /// Index des Textes
         /// </summary>
-        public uint Index { get; set; }
+        public int Index { get; set; }
         /// <summary>
         /// Der eigentliche Text
         /// </summary>
         public CPXIniText Text { get; set; }
 
-        public CPXIniParamTextEntry(uint index, CPXIniText text)
+        public CPXIniParamTextEntry(int index, CPXIniText text)
         {
             this.Index = index;
             this.Text = text;
@@ -447,5 +462,125 @@ namespace Zallevia.CPX.IniParser
         {
             return Text.ToString();
         }
+    }
+
+    public class CPXIniSystem
+    {
+        public byte[] SystemParamDefaults { get; set; }
+        public byte[] TraceParamDefaults { get; set; }
+        public List<CPXIniParamAddress> TraceParameters { get; set; }
+    }
+
+    public class CPXIniUnit
+    {
+        public CPXIniUnit(int id, List<CPXIniUnitInfo> infos)
+        {
+            this.Id = id;
+            this.Infos = infos;
+        }
+
+        public int Id { get; set; }
+        public List<CPXIniUnitInfo> Infos { get; set; }
+    }
+
+    /// <summary>
+    /// One entry Unit(i)=id, precision, reserved, "label" of a unit section.
+    /// </summary>
+    public class CPXIniUnitInfo
+    {
+        public CPXIniUnitInfo(int unitId, int id, int precision, int reserved, string unit)
+        {
+            this.Id = id;
+            this.Precision = precision;
+            this.Unit = unit;
+        }
+
+        /// <summary>
+        /// Value of the unit selection parameter that chooses this entry.
+        /// </summary>
+        public int Id { get; set; }
+        /// <summary>
+        /// Number of decimals: the value is shown divided by 10^Precision.
+        /// </summary>
+        public int Precision { get; set; }
+        public string Unit { get; set; }
+    }
+
+    /// <summary>
+    /// The unit of a parameter or channel and the address of the parameter that selects it.
+    /// </summary>
+    public class CPXIniUnitAddress
+    {
+        public CPXIniUnitAddress(CPXIniUnit unit, int number, int startbyte, int startbit, int length)
+        {
+            this.Unit = unit;
+            this.StartByte = startbyte;
+            this.StartBit = startbit;
+            this.Length = length;
+        }
+
+        public CPXIniUnit Unit { get; set; }
+        public int StartByte { get; set; }
+        public int StartBit { get; set; }
+        public int Length { get; set; }
+    }
+
+    /// <summary>
+    /// GroupA holds parameters the model adds itself; GetGroupByEnum keeps them with Param.
+    /// </summary>
+    public enum CPXIniParameterGroup
+    {
+        Param,
+        ParamS,
+        ParamT,
+        ParamC,
+        GroupA
+    }
+
+    public enum CPXIniModuleChannelType
+    {
+        Input,
+        Output
+    }
+
+    public enum CPXIniParamType
+    {
+        Module,
+        Output,
+        Input,
+        Other
+    }
+
+    /// <summary>
+    /// The numbers are those of the Format key in the catalogue.
+    /// </summary>
+    public enum CPXIniParamFormat
+    {
+        unsignedValue = 0,
+        signedValue = 1,
+        binary = 2,
+        octal = 3,
+        hexadecimal = 4,
+        percentage = 5,
+        ipAddress = 6,
+        macAddress = 7,
+        Selection = 8,
+        Bitmask = 9,
+        MaskOfBitmask = 10,
+        TableOfBitmask = 11,
+        multiState = 12,
+        unsignedValue_2 = 13,
+        signedValue_2 = 14,
+        octal_2 = 15,
+        hexadecimal_2 = 16,
+        ReadOnlyTextIp = 17,
+        IpFormat = 18,
+        ReadOnlyMessageIp = 19
+    }
+
+    public enum CPXIniParamRangeType
+    {
+        ModuleBased,
+        ParameterBased
     }
 }

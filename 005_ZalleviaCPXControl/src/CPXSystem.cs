@@ -22,6 +22,35 @@ namespace Zallevia.CPX.Control
 
         private readonly Dictionary<String, MemoryStream> _imageStreams;
 
+        /// <summary>
+        /// Builds an empty system for the parsed ini. The image archive is a zip with one image
+        /// per module, named after the module's SVG name (any extension), and a "missing" image;
+        /// null means no images. The stream is left open.
+        /// </summary>
+        public CPXSystem(CPXIniParser iniParser, Stream imageArchive)
+        {
+            IniParser = iniParser;
+            modifyIniParserForCPI();
+            SystemSettings = new SystemSettings(iniParser);
+            Modules = new ModuleList();
+            Modules.CollectionChanged += _Modules_CollectionChanged;
+
+            if (imageArchive == null) return;
+            _imageStreams = new Dictionary<String, MemoryStream>();
+            using (ZipArchive archive = new ZipArchive(imageArchive, ZipArchiveMode.Read, true))
+            {
+                foreach (ZipArchiveEntry entry in archive.Entries)
+                {
+                    MemoryStream image = new MemoryStream();
+                    using (Stream entryStream = entry.Open())
+                    {
+                        entryStream.CopyTo(image);
+                    }
+                    _imageStreams[Path.GetFileNameWithoutExtension(entry.FullName)] = image;
+                }
+            }
+        }
+
         #region Properties
         public SystemSettings SystemSettings { get; set; }
 
@@ -69,8 +98,16 @@ namespace Zallevia.CPX.Control
                 CpxValidationError errors = Validation.Validate(Modules);
                 // An empty module list counts as valid, and any other validation error makes it
                 // invalid.
-                return errors == CpxValidationError.OK || errors == CpxValidationError.NoModules;
+                return errors == CpxValidationError.None || errors == (CpxValidationError.NoModules | CpxValidationError.NoMaster);
             }
+        }
+
+        /// <summary>
+        /// One line per broken rule of the current lineup.
+        /// </summary>
+        public String ValidationText
+        {
+            get { return Validation.GetCpxValidationErrorString(Validation.Validate(Modules)); }
         }
 
         private CPXIniParser _iniParser;

@@ -26,11 +26,7 @@ namespace Zallevia.CPX.Control
 
     MixedCpxAndCpxE = 0x80,
 
-    /// <summary>
-    /// This value shares bits with MixedCpxAndCpxE and MoreThanOnePneumaticInterface, so a flag
-    /// test for either also matches it.
-    /// </summary>
-    CpxEMasterIsNotFirstModule = 0x80 | 0x01
+    CpxEMasterIsNotFirstModule = 0x100
   }
 
   public enum CustomParameter2CI2DODataType

@@ -73,12 +73,20 @@ namespace Zallevia.CPX.Control
                     OnPropertyChanged("ChannelDescription");
                     _channelSettings.Update(this);
                     OnPropertyChanged("ChannelSettings");
-                    if (ChannelChanged != null)
-                    {
-                        ChannelChanged(this, new EventArgs());
-                    }
+                    OnChannelChanged();
                     OnPropertyChanged("Channel");
                 }
+            }
+        }
+
+        /// <summary>
+        /// Raises ChannelChanged; subclasses call this, as they cannot raise the event themselves.
+        /// </summary>
+        protected void OnChannelChanged()
+        {
+            if (ChannelChanged != null)
+            {
+                ChannelChanged(this, new EventArgs());
             }
         }
 

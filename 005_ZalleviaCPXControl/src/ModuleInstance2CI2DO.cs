@@ -278,8 +278,6 @@ namespace Zallevia.CPX.Control
         };
         #endregion
 
-        public override event EventHandler ChannelChanged;
-
         #region ModuleInstance
         public ModuleInstance2CI2DO(CPXIniParser iniParser) : base(iniParser)
         {
@@ -548,10 +546,7 @@ namespace Zallevia.CPX.Control
                 }
             }
 
-            if (ChannelChanged != null)
-            {
-                ChannelChanged(this, null);
-            }
+            OnChannelChanged();
 
             OnPropertyChanged("MappedForceIChannels");
             OnPropertyChanged("MappedForceOChannels");

@@ -737,9 +737,9 @@ namespace Zallevia.CPX.Control
         /// <returns></returns>
         private static String GetDefaultName(CPXIniParamAddress iniParamAddress, CPXIniParameter iniParameter)
         {
-            if (iniParamAddress.Type == CPXIniParamType.input)
+            if (iniParamAddress.Type == CPXIniParamType.Input)
                 return String.Format("{0} {1}: {2}", Resources.CpxStrings._Input, iniParamAddress.Channel, iniParameter.Text);
-            if (iniParamAddress.Type == CPXIniParamType.output)
+            if (iniParamAddress.Type == CPXIniParamType.Output)
                 return String.Format("{0} {1}: {2}", Resources.CpxStrings._Output, iniParamAddress.Channel, iniParameter.Text);
 
             return iniParameter.Text.ToString();

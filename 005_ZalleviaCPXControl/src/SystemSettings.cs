@@ -56,7 +56,7 @@ namespace Zallevia.CPX.Control
                     {
                         // A new master gets a fresh parameter list filled with defaults; any
                         // values from the previous master are dropped.
-                        SystemParameters = new ParameterInstanceList(_iniParser, _cbusMaster.SysParamAddresses);
+                        SystemParameters = new ParameterInstanceList(_iniParser, _cbusMaster.SysParamAddresses, null);
                         SystemParameters.SetDefaultValues(_iniParser.CpxSystem.SystemParamDefaults);
                     }
                     else
@@ -85,7 +85,7 @@ namespace Zallevia.CPX.Control
             {
                 if (_traceParameters == null)
                 {
-                    _traceParameters = new ParameterInstanceList(_iniParser, _iniParser.CpxSystem.TraceParameters);
+                    _traceParameters = new ParameterInstanceList(_iniParser, _iniParser.CpxSystem.TraceParameters, null);
                     _traceParameters.SetDefaultValues(_iniParser.CpxSystem.TraceParamDefaults);
                 }
 

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Windows;
 using Zallevia.CPX.IniParser;
+using Zallevia.CPX.Control.ViewModel;
 
 
 namespace Zallevia.CPX.Control
@@ -78,10 +79,10 @@ namespace Zallevia.CPX.Control
                 // stay shown.
                 Entries.Clear();
                 byte[] entry;
-                for (int i = 0; i < entryCount; i++)
+                for (int i = 1; i <= entryCount; i++)
                 {
-                    // A failed read stops the refresh; the list then keeps only the entries read
-                    // so far.
+                    // Entries are numbered 1..count. A failed read stops the refresh; the list
+                    // then keeps only the entries read so far.
                     if (!CommandsTrace.GetTraceEntry(CIConnection, i, out entry))
                     {
                         return;

@@ -70,29 +70,28 @@ namespace Zallevia.CPX.Control.View.PropertyEditorVMs
         }
 
         /// <summary>
-        /// textEntry.Index selects the bit, e.g. Index 3 gives mask 8; the shift is done in 32-bit
-        /// int before widening to ulong.
+        /// textEntry.Index selects the bit, e.g. Index 3 gives mask 8.
         /// </summary>
         public bool Value
         {
             get
             {
-                var mask = (ulong)(1 << this.textEntry.Index);
+                var mask = 1L << (int)this.textEntry.Index;
                 return (this.parameter.Value & mask) != 0;
             }
             set
             {
                 if (value)
                 {
-                    var mask = (ulong)(1 << this.textEntry.Index);
+                    var mask = 1L << (int)this.textEntry.Index;
                     this.parameter.Value = this.parameter.Value | mask;
                 }
                 else
                 {
-                    var mask = (ulong)(1 << this.textEntry.Index);
+                    var mask = 1L << (int)this.textEntry.Index;
                     // XOR with all ones inverts the mask, so the AND clears only the selected bit,
                     // e.g. value 13 with Index 2 gives 9.
-                    mask = mask ^ UInt64.MaxValue; // flip all bits in uint mask
+                    mask = mask ^ -1L; // flip all bits in mask
                     this.parameter.Value = this.parameter.Value & mask;
                 }
 

@@ -1,4 +1,5 @@
 using Zallevia.CPX.Control.Resources;
+using Zallevia.CPX.Control.Model;
 using Zallevia.SimplePropertyGrid;
 using System;
 

@@ -32,7 +32,7 @@ namespace Zallevia.CPX.Control.View.PropertyEditorVMs
             set
             {
                 // The chosen entry's Index becomes the parameter value.
-                this.parameter.Value = (ulong)(value as CPXIniParamTextEntry).Index;
+                this.parameter.Value = (value as CPXIniParamTextEntry).Index;
             }
         }
 

@@ -1,4 +1,5 @@
 using Zallevia.CPX.Control.Resources;
+using Zallevia.CPX.Control.Model;
 using Zallevia.CPX.IniParser;
 using Zallevia.SimplePropertyGrid;
 using System.Windows;
@@ -16,7 +17,7 @@ namespace Zallevia.CPX.Control.View.PropertyEditorVMs
         /// </summary>
         public static UIElement GetParameterPropertyControl(this ParameterInstance param)
         {
-            Control editor = null;
+            System.Windows.Controls.Control editor = null;
 
             switch (param.IniParamDesc.Format)
             {

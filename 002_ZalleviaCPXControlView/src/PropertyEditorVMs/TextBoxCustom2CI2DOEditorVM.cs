@@ -35,7 +35,7 @@ namespace Zallevia.CPX.Control.View.PropertyEditorVMs
             get
 
             {
-                if (parameter.Type == CustomParameter2CI2DODataType.INT32)
+                if (parameter.Type == CustomParameter2CI2DODataType.Integer)
                 {
                     return BitConverter.ToInt32(this.parameter.Data, 0).ToString();
                 }
@@ -46,7 +46,7 @@ namespace Zallevia.CPX.Control.View.PropertyEditorVMs
             }
             set
             {
-                if (parameter.Type == CustomParameter2CI2DODataType.INT32)
+                if (parameter.Type == CustomParameter2CI2DODataType.Integer)
                 {
                     int intVal;
                     // Input that cannot be parsed leaves Data unchanged and shows the allowed

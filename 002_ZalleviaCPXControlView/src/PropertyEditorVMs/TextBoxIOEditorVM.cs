@@ -1,5 +1,6 @@
 using Zallevia.SimplePropertyGrid;
 using Zallevia.CPX.Control.Resources;
+using Zallevia.CPX.Control.Model;
 using System.Windows;
 
 namespace Zallevia.CPX.Control.View.PropertyEditorVMs

@@ -21,6 +21,12 @@ namespace Zallevia.CPX.Control.Annotations
     }
 
     /// <summary>
+    /// Indicates that the value of the marked element can never be null.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class NotNullAttribute : Attribute { }
+
+    /// <summary>
     /// Indicates that the marked method unconditionally terminates control flow execution.
     /// For example, it could unconditionally throw exception.
     /// </summary>

@@ -47,7 +47,7 @@ namespace Zallevia.CPX.Control.OrderCode
 
             // Check if there's 1 controller and not more than one remoteIO
             int controllerCount = system.ElectricPart.Modules.Count(m => m.ModuleType == ElectricModule.ModuleTypes.Controller);
-            int remoteIOCount = system.ElectricPart.Modules.Count(m => m.ModuleType == ElectricModule.ModuleTypes.RemoteIO);
+            int remoteIOCount = system.ElectricPart.Modules.Count(m => m.ModuleType == ElectricModule.ModuleTypes.Fieldbus);
             // One controller with at most one remote I/O resolves modules against the PLC-master
             // set.
             if (controllerCount == 1 && remoteIOCount < 2)

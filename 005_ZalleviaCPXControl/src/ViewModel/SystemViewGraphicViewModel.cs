@@ -6,7 +6,6 @@ namespace Zallevia.CPX.Control.ViewModel
   using System.Collections.Specialized;
   using System.Linq;
 
-  using Zallevia.CPX.Messages;
 
   /// <summary>
   /// View model for the graphic module lineup; SystemViewEntryViewModels mirrors _cpxSystem.Modules

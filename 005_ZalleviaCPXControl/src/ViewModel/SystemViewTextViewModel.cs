@@ -6,7 +6,6 @@ namespace Zallevia.CPX.Control.ViewModel
   using System.ComponentModel;
   using System.Windows;
 
-  using Zallevia.CPX.Messages;
 
   /// <summary>
   /// View model for the table view; its column flags choose which columns the grid shows.
