@@ -84,7 +84,7 @@ namespace Zallevia.CPX.Control
                 this.IniParamDesc.Format == CPXIniParamFormat.signedValue_2)
             {
                 // Signed formats with no ini limit are centred on zero: an 8-bit field with
-                // maximum 255 gets -127..127, from floor(-127.5) and floor(127.5).
+                // maximum 255 gets -128..127, from floor(-127.5) and floor(127.5).
                 if (this.IniParamDesc.RangeMin == 0)
                     this.Minimum = Math.Floor(this.Maximum/2 * -1);
                 if (this.IniParamDesc.RangeMax == 0)
@@ -460,7 +460,7 @@ namespace Zallevia.CPX.Control
 
                         if (newValue > this.Maximum)
                         {
-                            var max = this.Maximum.ToString("X");
+                            var max = ((long)this.Maximum).ToString("X");
                             errorMessage = String.Format(Resources.CpxStrings.Param_Err_Range, "0", max);
                             return false;
                         }
