@@ -38,7 +38,7 @@ namespace Zallevia.CPX.Tests
             Assert.Equal(CPXIniParamFormat.signedValue, limit.Format);
             Assert.Equal("bar", limit.UnitAddress.Unit.Infos[0].Unit);
             Assert.Equal(2, limit.UnitAddress.Unit.Infos[0].Precision);
-            Assert.Equal(4, p.Parameters.Texts.First(t => t.Id == 1831076).Items.Last().Index);
+            Assert.Equal(4u, p.Parameters.Texts.First(t => t.Id == 1831076).Items.Last().Index);
             Assert.Equal("Fail-safe delay", p.Parameters.Get(CPXIniParameterGroup.ParamS, 3).Text["gb"]);
             var added = new CPXIniParameter { Id = 13371330 };
             p.Parameters.Items.Add(added);

@@ -810,7 +810,7 @@ namespace Zallevia.CPX.IniParser
                         {
                             text.Add(lang, section.ReadKey("Text(" + idx + ")", lang, false).Trim('"'));
                         }
-                        table.Items.Add(new CPXIniParamTextEntry((int)idx, text));
+                        table.Items.Add(new CPXIniParamTextEntry(idx, text));
                     }
                     tables.Add(table);
                 }

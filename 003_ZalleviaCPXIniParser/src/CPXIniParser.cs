@@ -443,13 +443,13 @@ namespace Zallevia.CPX.IniParser
         /// <summary>
         /// Index des Textes
         /// </summary>
-        public int Index { get; set; }
+        public uint Index { get; set; }
         /// <summary>
         /// Der eigentliche Text
         /// </summary>
         public CPXIniText Text { get; set; }
 
-        public CPXIniParamTextEntry(int index, CPXIniText text)
+        public CPXIniParamTextEntry(uint index, CPXIniText text)
         {
             this.Index = index;
             this.Text = text;

@@ -114,15 +114,6 @@ namespace Zallevia.CPX.Control.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Inputs.
-        /// </summary>
-        public static string InputParameters {
-            get {
-                return ResourceManager.GetString("InputParameters", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Use fail-safe values.
         /// </summary>
         public static string Mode_FaultMode {
@@ -168,56 +159,11 @@ namespace Zallevia.CPX.Control.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Module Parameters.
-        /// </summary>
-        public static string ModuleParameters {
-            get {
-                return ResourceManager.GetString("ModuleParameters", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Read Only.
-        /// </summary>
-        public static string ModuleReadonlyParameters {
-            get {
-                return ResourceManager.GetString("ModuleReadonlyParameters", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to Unknown module {0} (code {1})..
         /// </summary>
         public static string ModuleUnknown {
             get {
                 return ResourceManager.GetString("ModuleUnknown", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to No master module loaded.
-        /// </summary>
-        public static string NoMasterModuleLoaded {
-            get {
-                return ResourceManager.GetString("NoMasterModuleLoaded", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to This module has no parameters..
-        /// </summary>
-        public static string NoModuleParameters {
-            get {
-                return ResourceManager.GetString("NoModuleParameters", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Outputs.
-        /// </summary>
-        public static string OutputParameters {
-            get {
-                return ResourceManager.GetString("OutputParameters", resourceCulture);
             }
         }
         
@@ -308,78 +254,6 @@ namespace Zallevia.CPX.Control.Resources {
         public static string Param_Err_Range {
             get {
                 return ResourceManager.GetString("Param_Err_Range", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Ch 0.
-        /// </summary>
-        public static string SectionChannel0 {
-            get {
-                return ResourceManager.GetString("SectionChannel0", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Ch 1.
-        /// </summary>
-        public static string SectionChannel1 {
-            get {
-                return ResourceManager.GetString("SectionChannel1", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Line 1.
-        /// </summary>
-        public static string SectionLine1Parameters {
-            get {
-                return ResourceManager.GetString("SectionLine1Parameters", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Line 2.
-        /// </summary>
-        public static string SectionLine2Parameters {
-            get {
-                return ResourceManager.GetString("SectionLine2Parameters", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Line 3.
-        /// </summary>
-        public static string SectionLine3Parameters {
-            get {
-                return ResourceManager.GetString("SectionLine3Parameters", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Line 4.
-        /// </summary>
-        public static string SectionLine4Parameters {
-            get {
-                return ResourceManager.GetString("SectionLine4Parameters", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to System Parameters.
-        /// </summary>
-        public static string SystemParameters {
-            get {
-                return ResourceManager.GetString("SystemParameters", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Looks up a localized string similar to Trace Parameters.
-        /// </summary>
-        public static string TraceParameters {
-            get {
-                return ResourceManager.GetString("TraceParameters", resourceCulture);
             }
         }
         
