@@ -23,14 +23,15 @@ namespace Zallevia.CPX.IniParser
                 while ((line = reader.ReadLine()) != null)
                 {
                     line = line.Trim();
+                    int eq = line.IndexOf('=');
                     if (line.StartsWith("[") && line.EndsWith("]"))
                     {
                         section = new IniSection(line.Substring(1, line.Length - 2).Trim());
                         Sections.Add(section);
                     }
-                    else if (section != null && !line.StartsWith(";") && line.Contains("="))
+                    else if (section != null && !line.StartsWith(";") && eq >= 0)
                     {
-                        section.Add(line.Substring(0, line.IndexOf('=')), line.Substring(line.IndexOf('=') + 1));
+                        section.Add(line.Substring(0, eq), line.Substring(eq + 1));
                     }
                 }
             }
