@@ -1134,7 +1134,7 @@ namespace Zallevia.CPX.CI
                 int retry = 5;
                 // BR2 is polled at most five times, 50 ms apart. The loop stops early if Send
                 // fails.
-                while (c.Send("BR2", out result) && retry-- > 0)
+                while (retry-- > 0 && c.Send("BR2", out result))
                 {
                     var parts = result.Split(",".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
                     // A reply is used only when it has three fields and the first field is "0".
