@@ -65,7 +65,9 @@ namespace Zallevia.CPX.Tests
         [InlineData("Range=5 0-10", 5, 0, 10, CPXIniParamRangeType.ParameterBased)]
         [InlineData("Range=0 -1000-1000", 0, -1000, 1000, CPXIniParamRangeType.ParameterBased)]
         [InlineData("Range=-5 -10-10", -5, -10, 10, CPXIniParamRangeType.ParameterBased)]
+        [InlineData("Range=-15 -20--10", -15, -20, -10, CPXIniParamRangeType.ParameterBased)]
         [InlineData("Range=7", 7, 0, 0, CPXIniParamRangeType.ModuleBased)]
+        [InlineData("Range=-7", -7, 0, 0, CPXIniParamRangeType.ModuleBased)]
         [InlineData("", 0, 0, 0, CPXIniParamRangeType.ModuleBased)]
         public void ReadsRange(string range, long def, long min, long max, CPXIniParamRangeType type)
         {

@@ -108,12 +108,13 @@ namespace Zallevia.CPX.IniParser
             {
                 if (parameters == null)
                 {
-                    parameters = new CPXIniParameterCollection();
-                    parameters.Items = GetParameters(CPXIniParameterGroup.Param);
-                    parameters.ItemsS = GetParameters(CPXIniParameterGroup.ParamS);
-                    parameters.ItemsC = GetParameters(CPXIniParameterGroup.ParamC);
-                    parameters.ItemsT = GetParameters(CPXIniParameterGroup.ParamT);
-                    parameters.Texts =  GetParameterTexts();
+                    CPXIniParameterCollection collection = new CPXIniParameterCollection();
+                    collection.Items = GetParameters(CPXIniParameterGroup.Param);
+                    collection.ItemsS = GetParameters(CPXIniParameterGroup.ParamS);
+                    collection.ItemsC = GetParameters(CPXIniParameterGroup.ParamC);
+                    collection.ItemsT = GetParameters(CPXIniParameterGroup.ParamT);
+                    collection.Texts =  GetParameterTexts();
+                    parameters = collection;
                 }
                 return parameters;
             }
@@ -691,8 +692,8 @@ namespace Zallevia.CPX.IniParser
                     else
                     { 
                         text = text.Trim();
-                        //If it contains a Minus, the limits are given
-                        if (text.Contains("-"))
+                        //If a second value follows the default, the limits are given
+                        if (text.Contains(" "))
                         {
                             parameter.RangeType = CPXIniParamRangeType.ParameterBased;
 
@@ -705,9 +706,9 @@ namespace Zallevia.CPX.IniParser
                             if (text.StartsWith("-"))
                             {
                                 //... store the lower limit ...
-                                parameter.RangeMin = Convert.ToInt64(text.Substring(0, text.LastIndexOf('-')));
+                                parameter.RangeMin = Convert.ToInt64(text.Substring(0, text.IndexOf('-', 1)));
                                 //... and the upper limit ...
-                                parameter.RangeMax = Convert.ToInt64(text.Substring(text.LastIndexOf('-') + 1));
+                                parameter.RangeMax = Convert.ToInt64(text.Substring(text.IndexOf('-', 1) + 1));
 
                             }
                             else
