@@ -131,8 +131,8 @@ namespace Zallevia.CPX.OrderCode
         static List<string> _Options;
 
         /// <summary>
-        /// Options are matched with First in list order, so a shorter entry listed before a longer
-        /// one it prefixes is chosen over it.
+        /// Options are matched with First in list order, so a longer entry is listed before a
+        /// shorter one that prefixes it.
         /// </summary>
         public static List<string> Options
         {
@@ -172,7 +172,6 @@ namespace Zallevia.CPX.OrderCode
                     _Options.Add("GY");
                     _Options.Add("KJ");
                     _Options.Add("H");
-                    _Options.Add("B");
                     _Options.Add("C");
                     _Options.Add("KA");
                     _Options.Add("KB");
@@ -180,9 +179,8 @@ namespace Zallevia.CPX.OrderCode
                     _Options.Add("BJR");
                     _Options.Add("BXW");
                     _Options.Add("BXR");
+                    _Options.Add("B");
                     _Options.Add("S");
-                    _Options.Add("Z");
-                    _Options.Add("V");
                     _Options.Add("QS");
                     _Options.Add("QZ");
                     _Options.Add("QV");
@@ -201,6 +199,7 @@ namespace Zallevia.CPX.OrderCode
                     _Options.Add("ZR1");
                     _Options.Add("ZR2");
                     _Options.Add("ZR3");
+                    _Options.Add("Z");
 
                     _Options.Add("VL1");
                     _Options.Add("VL2");
@@ -208,6 +207,7 @@ namespace Zallevia.CPX.OrderCode
                     _Options.Add("VL4");
                     _Options.Add("VL5");
                     _Options.Add("VL6");
+                    _Options.Add("V");
                 }
                 return _Options;
             }

@@ -158,12 +158,13 @@ namespace Zallevia.CPX.OrderCode
 
         /// <summary>
         /// Text before the first type counts that type. Text between two types sets the options of
-        /// the last valve made, and its trailing digits count the next type. "2MVP3J" gives two M
-        /// valves, the second with VP, then three J.
+        /// the last valve made, and its digits after the last option count the next type. "2MVP3J"
+        /// gives two M valves, the second with VP, then three J.
         /// </summary>
         private void ParseValves(string rest)
         {
             int multi = 1;
+            int countStart = 0;
             string code = "";
 
             code = "";
@@ -175,7 +176,7 @@ namespace Zallevia.CPX.OrderCode
 
             while (rest.Length > 0)
             {
-                multi = getMultiplier(code);
+                multi = getMultiplier(code.Substring(countStart));
                 // mt is not null here: gathering stops only where a type starts or at the end, and
                 // reaching the end leaves the loop.
                 string mt = Valve.Types.FirstOrDefault(x => rest.StartsWith(x));
@@ -190,10 +191,17 @@ namespace Zallevia.CPX.OrderCode
                 }
 
                 code = "";
+                countStart = 0;
                 while (!Valve.Types.Exists(x => rest.StartsWith(x)) && rest.Length>0)
                 {
-                    code += rest.Substring(0, 1);
-                    rest = rest.Substring(1);
+                    // A whole option is taken at once, so a type letter inside it (the A of PA)
+                    // does not end the option text, and its digits (V12) count nothing.
+                    Option option = block.Options.FirstOrDefault(o => rest.StartsWith(o.Key));
+                    int length = option == null ? 1 : option.Key.Length;
+                    code += rest.Substring(0, length);
+                    rest = rest.Substring(length);
+                    if (option != null)
+                        countStart = code.Length;
                 }
                 // Only the last valve of a repeated group gets options; a count of 0 leaves block
                 // null.

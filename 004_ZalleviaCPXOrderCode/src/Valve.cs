@@ -17,20 +17,32 @@ namespace Zallevia.CPX.OrderCode
         static List<string> _Types;
         /// <summary>
         /// Where one type prefixes another, the parser picks whichever is listed earlier here, so
-        /// the order of this list matters.
+        /// a longer type is listed before a shorter one that prefixes it.
         /// </summary>
         public static List<string> Types
         {
             get
             {
-                // Any text starting with one of these types also ends the option text of the
-                // previous valve, so every type string acts as a separator.
+                // Any text outside an option that starts with one of these types also ends the
+                // option text of the previous valve, so every type string acts as a separator.
                 if (_Types == null)
                 {
                     _Types = new List<string>();
+                    _Types.Add("MS");
+                    _Types.Add("NS");
+                    _Types.Add("KS");
+                    _Types.Add("HS");
+                    _Types.Add("DS");
+                    _Types.Add("VV");
+
+                    _Types.Add("MU");
+                    _Types.Add("NU");
+                    _Types.Add("KU");
+                    _Types.Add("HU");
+
                     _Types.Add("M");
-                    _Types.Add("J");
                     _Types.Add("JO");
+                    _Types.Add("J");
                     _Types.Add("N");
                     _Types.Add("K");
                     _Types.Add("H");
@@ -44,18 +56,6 @@ namespace Zallevia.CPX.OrderCode
                     _Types.Add("C");
                     _Types.Add("L");
                     _Types.Add("I");
-
-                    _Types.Add("MS");
-                    _Types.Add("NS");
-                    _Types.Add("KS");
-                    _Types.Add("HS");
-                    _Types.Add("DS");
-                    _Types.Add("VV");
-
-                    _Types.Add("MU");
-                    _Types.Add("NU");
-                    _Types.Add("KU");
-                    _Types.Add("HU");
 
                     _Types.Add("QA");
                     _Types.Add("QB");
@@ -86,8 +86,8 @@ namespace Zallevia.CPX.OrderCode
                 if (_Options == null)
                 {
                     _Options = new List<Option>();
-                    // Digits at the end of the option text also give the count of the next valve
-                    // type: a trailing "V12" makes the next type appear 12 times.
+                    // Digits after the last option give the count of the next valve type; the
+                    // digits of an option such as "V12" are not read as a count.
                     _Options.Add(new Option("VP"));
                     _Options.Add(new Option("V03"));
                     _Options.Add(new Option("V05"));
