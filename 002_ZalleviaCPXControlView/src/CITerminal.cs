@@ -21,10 +21,11 @@ namespace Zallevia.CPX.Control.View
         public ICIConnection Connection
         {
             get { return _Connection; }
-            // Each assignment adds a handler and the old connection keeps its own; value must not
-            // be null.
+            // The handler moves from the old connection to the new one; value must not be null.
             set
             {
+                if (_Connection != null)
+                    _Connection.CommandSent -= new CommandSentEventHandler(_Connection_CommandSent);
                 _Connection = value;
                 _Connection.CommandSent += new CommandSentEventHandler(_Connection_CommandSent);
 

@@ -14,10 +14,12 @@ namespace Zallevia.CPX.Control.View
         public CPXSystem CpxSystem
         {
             get { return _CpxSystem; }
-            // Each assignment subscribes to the new system's Modules list; earlier systems stay
-            // subscribed, and a null value would throw.
+            // Each assignment moves the subscription to the new system's Modules list; a null
+            // value would throw.
             set
             {
+                if (_CpxSystem != null)
+                    _CpxSystem.Modules.CollectionChanged -= Modules_CollectionChanged;
                 _CpxSystem = value;
                 _CpxSystem.Modules.CollectionChanged += Modules_CollectionChanged;
             }

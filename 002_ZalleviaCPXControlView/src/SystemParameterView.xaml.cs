@@ -30,6 +30,8 @@ namespace Zallevia.CPX.Control.View
             {
                 if (value != null)
                 {
+                    if (_SystemSettings != null)
+                        _SystemSettings.CBusMasterChanged -= _SystemSettings_CBusMasterChanged;
                     _SystemSettings = value;
 
                     _SystemSettings.CBusMasterChanged += _SystemSettings_CBusMasterChanged;

@@ -17,14 +17,18 @@ namespace Zallevia.CPX.Control.View
 
         private void SystemViewEntry_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            ModuleInstance oldModule = e.OldValue as ModuleInstance;
+            if (oldModule != null)
+            {
+                oldModule.ChannelChanged -= new EventHandler(module_ChannelChanged);
+            }
+
             // The data context can be something other than a module, for example while a container
             // is being reused. In that case the image is left unchanged.
             ModuleInstance module = this.DataContext as ModuleInstance;
 
             if (module != null)
             {
-                // A new subscription is added on every data context change, and the old module is
-                // never unsubscribed.
                 module.ChannelChanged += new EventHandler(module_ChannelChanged);
                 // Calls the handler once immediately, so the image appears without waiting for the
                 // first channel change.

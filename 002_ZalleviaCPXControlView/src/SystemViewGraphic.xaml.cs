@@ -47,12 +47,18 @@ namespace Zallevia.CPX.Control.View
             }
             set
             {
+                if (_CpxSystem != null)
+                {
+                    this.modulList.CollectionChanged -= new NotifyCollectionChangedEventHandler(modulList_CollectionChanged);
+                    _CpxSystem.PropertyChanged -= new PropertyChangedEventHandler(CpxSystem_PropertyChanged);
+                }
                 _CpxSystem = value;
-                // The setter assumes the value is not null. Each assignment adds another set of
-                // list and key handlers.
+                // The setter assumes the value is not null. The list and key handlers move from
+                // the previous system to this one.
                 this.modulList = value.Modules;
                 this.modulList.CollectionChanged += new NotifyCollectionChangedEventHandler(modulList_CollectionChanged);
                 value.PropertyChanged += new PropertyChangedEventHandler(CpxSystem_PropertyChanged);
+                this.RemoveHandler(Keyboard.KeyDownEvent, new KeyEventHandler(grid_KeyDown));
                 // Passing true for handledEventsToo means the arrow and Delete keys still arrive
                 // after a child control such as the ListBox has handled them.
                 this.AddHandler(Keyboard.KeyDownEvent, new KeyEventHandler(grid_KeyDown), true);

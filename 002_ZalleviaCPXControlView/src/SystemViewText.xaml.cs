@@ -44,6 +44,11 @@ namespace Zallevia.CPX.Control.View
             }
             set
             {
+                if (_CpxSystem != null)
+                {
+                    _CpxSystem.Modules.CollectionChanged -= new NotifyCollectionChangedEventHandler(Modules_CollectionChanged);
+                    _CpxSystem.PropertyChanged -= new PropertyChangedEventHandler(CpxSystem_PropertyChanged);
+                }
                 _CpxSystem = value;
                 CpxSystem.Modules.CollectionChanged += new NotifyCollectionChangedEventHandler(Modules_CollectionChanged);
                 CpxSystem.PropertyChanged += new PropertyChangedEventHandler(CpxSystem_PropertyChanged);

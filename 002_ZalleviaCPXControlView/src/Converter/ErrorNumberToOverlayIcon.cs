@@ -30,7 +30,7 @@ namespace Zallevia.CPX.Control.View.Converter
             }
 
             string relativePath = "Warning.png";
-            if (i > 127)
+            if (i > 127 || i < 0)
             {
                 relativePath = "Error.png";
             }

@@ -41,9 +41,10 @@ namespace Zallevia.CPX.Control.View.PropertyEditorVMs
 
         protected void FirePropertyChanged(string propertyName)
         {
-            if (mPropertyChanged != null)
+            var handler = mPropertyChanged;
+            if (handler != null)
             {
-                mPropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }
