@@ -90,6 +90,12 @@ namespace Zallevia.CPX.Tests
             com.ScanCPXSystem(system);
             Assert.Equal(before, system.Modules);
             Assert.Equal(new[] { string.Format(CpxStrings.ModuleUnknown, "2CI2DO", 183) }, messages);
+            // a CP module type the catalogue lacks is posted the same way
+            ini.Modules.AddRange(Ini().Modules.Where(m => m.Code == 183));
+            ini.CPIModules.RemoveAll(m => m.Id == 2);
+            com.ScanCPXSystem(system);
+            Assert.Equal(string.Format(CpxStrings.ModuleUnknown, "CP", 2), messages.Last());
+            Assert.Equal(7, system.Modules.Count);
             // AI-2 reports 2 x 16 input bits, more than any DI-16 configuration holds
             Assert.Throws<NotSupportedException>(() => com.ReadModuleChannelIndex(3, ini.Modules[1]));
         }
@@ -171,6 +177,19 @@ namespace Zallevia.CPX.Tests
         }
 
         [Fact]
+        public void SystemSettings_WithoutAMasterStillWriteModesAndTrace()
+        {
+            var settings = system.SystemSettings;
+            settings.FailSafeMode.SelectedIndex = 2;
+            settings.TraceParameters[1].Value = 3;
+            Assert.True(com.WriteSystemSettings(settings));
+            settings.FailSafeMode.SelectedIndex = 0;
+            settings.TraceParameters[1].Value = 0;
+            Assert.True(com.ReadSystemSettings(settings));
+            Assert.Equal((2, 3L), (settings.FailSafeMode.SelectedIndex, settings.TraceParameters[1].Value));
+        }
+
+        [Fact]
         public void IO_ForceIdleAndFailSafeValuesComeBack()
         {
             com.ScanCPXSystem(system);
@@ -239,12 +258,12 @@ namespace Zallevia.CPX.Tests
         [Fact]
         public void Trace_UpdateShowsCatalogueErrorTextsAndClearEmptiesIt()
         {
-            // an error number the catalogue lacks stops the update at that entry
+            // an error number the catalogue lacks is shown without text
             var bare = Ini();
             bare.ErrorCodes.RemoveAll(e => e.Id == 2);
             var partial = new Trace(bare, conn);
-            Assert.Throws<InvalidOperationException>(() => partial.Update());
-            Assert.Equal(2, partial.Entries.Count);
+            partial.Update();
+            Assert.Equal("2", partial.Entries[2].Error);
 
             var trace = new Trace(ini, conn);
             trace.Update();

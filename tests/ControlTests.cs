@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Serialization;
 using Xunit;
 using Zallevia.CPX.Control;
 using Zallevia.CPX.Control.Model;
@@ -215,6 +217,26 @@ namespace Zallevia.CPX.Tests
         }
 
         [Fact]
+        public void TheMemoryBlockKeepsSignsAndMayBeEmpty()
+        {
+            system.IniParser.Parameters.Items.First(d => d.Id == 4).Format = CPXIniParamFormat.signedValue_2;
+            var parameters = Add(10).ReadOnlyParameters;
+            parameters.SetMemoryBlock(new byte[] { 0xFE });
+            Assert.Equal("-2", parameters[0].ToString());
+            Assert.Empty(new ParameterInstanceList(system.IniParser, null, null).GetMemoryBlock());
+        }
+
+        [Fact]
+        public void A64BitUnsignedChannelTakesItsWholeRange()
+        {
+            var channel = new IOChannel(IOChannelType.ForceOutput, 0, 64, "64 bit", new IOChannelFormatUnsignedInt());
+            channel.Format.SetEditText(channel, "18446744073709551615");
+            Assert.Equal(ulong.MaxValue, channel.Value);
+            channel.Size = 8;
+            Assert.Throws<InvalidValueException>(() => channel.Format.SetEditText(channel, "256"));
+        }
+
+        [Fact]
         public void CPModulesSetLineParametersAndChannel()
         {
             var cpi = (ModuleInstanceCPI)Add(195);
@@ -317,12 +339,63 @@ namespace Zallevia.CPX.Tests
         }
 
         [Fact]
+        public void AStateReadBackFromXmlEqualsTheSavedOne()
+        {
+            Add(183);
+            var state = Saver.Save(system);
+            var xml = new XmlSerializer(typeof(SystemState));
+            var text = new StringWriter();
+            xml.Serialize(text, state);
+            Assert.True(state.Equals((SystemState)xml.Deserialize(new StringReader(text.ToString()))));
+        }
+
+        [Fact]
         public void OrderCodeGivesCatalogueModules()
         {
             var ordercode = new Ordercode(system.IniParser);
             var modules = ordercode.Parse("50E-F37DLET11T20-V", "");
             Assert.Equal(new[] { 240, 10, 11, 20, 195, 183, 250 }, modules.Select(m => m.Code));
             Assert.Throws<InvalidValueException>(() => ordercode.Parse("50E-T03T05D-Z", ""));
+        }
+
+        [Fact]
+        public void RangeChangesReportWhatHappenedAndKeepEventsOn()
+        {
+            var items = new AdvancedObservableCollection<int>(new[] { 1, 2, 3 });
+            NotifyCollectionChangedEventArgs seen = null;
+            items.CollectionChanged += (s, e) =>
+            {
+                seen = e;
+                // a range add from a handler is refused while another handler listens
+                if (e.Action == NotifyCollectionChangedAction.Add && items.Count == 3)
+                    Assert.Throws<InvalidOperationException>(() => items.Add(new[] { 9 }));
+            };
+            items.CollectionChanged += (s, e) => { };
+            items.Remove(new[] { 2, 5 });
+            Assert.Equal(new[] { 2 }, seen.OldItems.Cast<int>());
+            items.Add(4);
+            items.Add(5);
+            Assert.Equal(new[] { 5 }, seen.NewItems.Cast<int>());
+        }
+
+        [Fact]
+        public void HandlersCanSubscribeWhileANotificationRuns()
+        {
+            var items = new AdvancedObservableCollection<int>();
+            NotifyCollectionChangedEventHandler once = null;
+            once = (s, e) => items.CollectionChanged -= once;
+            items.CollectionChanged += once;
+            items.Add(1);
+
+            // a handler waits for another thread (as Dispatcher.Invoke waits for the UI thread)
+            // while that thread subscribes
+            items.CollectionChanged += (s, e) =>
+            {
+                var ui = new Thread(() => items.CollectionChanged += (s2, e2) => { });
+                ui.Start();
+                Assert.True(ui.Join(5000));
+            };
+            items.Add(2);
         }
     }
 }

@@ -21,7 +21,8 @@ namespace Zallevia.CPX.Control
 
         /// <summary>
         /// Handlers are tracked here as well as on the base event so each can be called
-        /// individually and marshalled to its own dispatcher. Guarded by _collectionChangedLock.
+        /// individually and marshalled to its own dispatcher. Guarded by _collectionChangedLock;
+        /// events call a copy taken under the lock, so handlers run without it.
         /// </summary>
         protected readonly IList<NotifyCollectionChangedEventHandler> _collectionChangedHandlers = new List<NotifyCollectionChangedEventHandler>();
         private readonly IList<PropertyChangedEventHandler> _propertyChangedHandlers = new List<PropertyChangedEventHandler>();
@@ -58,31 +59,33 @@ namespace Zallevia.CPX.Control
                 if (_suppressCollectionChanged)
                     return;
 
+                NotifyCollectionChangedEventHandler[] handlers;
                 lock(_collectionChangedLock)
+                    handlers = _collectionChangedHandlers.ToArray();
+
+                foreach(var handler in handlers)
                 {
-                    foreach(var handler in _collectionChangedHandlers)
-                    {
-                        RaiseCollectionChangedThreadSafe(handler, e);
-                    }
+                    RaiseCollectionChangedThreadSafe(handler, e);
                 }
             }
         }
 
         protected override void OnPropertyChanged(PropertyChangedEventArgs e)
         {
+            PropertyChangedEventHandler[] handlers;
             lock (_propertyChangedLock)
+                handlers = _propertyChangedHandlers.ToArray();
+
+            foreach (var handler in handlers)
             {
-                foreach (var handler in _propertyChangedHandlers)
+                var target = handler.Target as DispatcherObject;
+                if (target != null && !target.CheckAccess())
                 {
-                    var target = handler.Target as DispatcherObject;
-                    if (target != null && !target.CheckAccess())
-                    {
-                        target.Dispatcher.Invoke(DispatcherPriority.DataBind, handler, this, e);
-                    }
-                    else
-                    {
-                        handler(this, e);
-                    }
+                    target.Dispatcher.Invoke(DispatcherPriority.DataBind, handler, this, e);
+                }
+                else
+                {
+                    handler(this, e);
                 }
             }
         }
@@ -98,8 +101,14 @@ namespace Zallevia.CPX.Control
             // Suppresses the Reset raised by base.ClearItems. The Count and indexer property
             // notifications still fire.
             _suppressCollectionChanged = true;
-            base.ClearItems();
-            _suppressCollectionChanged = false;
+            try
+            {
+                base.ClearItems();
+            }
+            finally
+            {
+                _suppressCollectionChanged = false;
+            }
 
             OnCollectionChangedMultiItem(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removed));
         }
@@ -150,15 +159,16 @@ namespace Zallevia.CPX.Control
         {
             using (BlockReentrancy())
             {
+                NotifyCollectionChangedEventHandler[] handlers;
                 lock(_collectionChangedLock)
-                {
-                    foreach (var handler in _collectionChangedHandlers)
-                    {
-                        //CollectionView does not support Add or Remove range operations, use Reset instead to not crash the app
-                        NotifyCollectionChangedEventArgs eNew = handler.Target is System.ComponentModel.ICollectionView ? new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset) : e;
+                    handlers = _collectionChangedHandlers.ToArray();
 
-                        RaiseCollectionChangedThreadSafe(handler, eNew);
-                    }
+                foreach (var handler in handlers)
+                {
+                    //CollectionView does not support Add or Remove range operations, use Reset instead to not crash the app
+                    NotifyCollectionChangedEventArgs eNew = handler.Target is System.ComponentModel.ICollectionView ? new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset) : e;
+
+                    RaiseCollectionChangedThreadSafe(handler, eNew);
                 }
             }
         }
@@ -206,11 +216,15 @@ namespace Zallevia.CPX.Control
             // Each Add(item) still raises its own Count and indexer property notifications; only
             // the collection events are merged.
             _suppressCollectionChanged = true;
-
-            foreach (var item in newItems)
-                Add(item);
-
-            _suppressCollectionChanged = false;
+            try
+            {
+                foreach (var item in newItems)
+                    Add(item);
+            }
+            finally
+            {
+                _suppressCollectionChanged = false;
+            }
             OnCollectionChangedMultiItem(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, newItems));
         }
 
@@ -223,17 +237,20 @@ namespace Zallevia.CPX.Control
             }
 
             // Each entry removes one matching occurrence. Entries not in the collection are
-            // skipped by Remove(item) but are still listed in the event.
+            // skipped by Remove(item) and left out of the event.
             var removed = collectionToRemove.ToList();
             if (removed.Count == 0)
                 return;
 
             _suppressCollectionChanged = true;
-
-            foreach (var item in removed)
-                Remove(item);
-            
-            _suppressCollectionChanged = false;
+            try
+            {
+                removed = removed.Where(item => Remove(item)).ToList();
+            }
+            finally
+            {
+                _suppressCollectionChanged = false;
+            }
 
             OnCollectionChangedMultiItem(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, removed));
         }

@@ -369,8 +369,7 @@ namespace Zallevia.CPX.Control
                 CommandsFailSafe.GetFailSafeMode(this.connection, out failSafeMode);
                 systemSettings.FailSafeMode.SelectedIndex = (int) failSafeMode;
 
-                // SystemParameters may be null here. WriteSystemSettings does not make the same
-                // check.
+                // SystemParameters may be null here.
                 if (systemSettings.SystemParameters != null)
                 {
                     foreach (ParameterInstance parameter in systemSettings.SystemParameters)
@@ -406,10 +405,13 @@ namespace Zallevia.CPX.Control
                 // enum values.
                 CommandsIdleMode.SetIdleMode(this.connection, (CIIdleMode) systemSettings.IdleModes.SelectedIndex);
                 CommandsFailSafe.SetFailSafeMode(this.connection, (CIFailSafeMode) systemSettings.FailSafeMode.SelectedIndex);
-                foreach (ParameterInstance parameter in systemSettings.SystemParameters)
+                if (systemSettings.SystemParameters != null)
                 {
-                    CommandsParameters.SetSystemParameterValue(this.connection, parameter.IniParamAddress.StartByte,
-                        parameter.IniParamAddress.StartBit, parameter.IniParamAddress.Length, (ulong) parameter.Value);
+                    foreach (ParameterInstance parameter in systemSettings.SystemParameters)
+                    {
+                        CommandsParameters.SetSystemParameterValue(this.connection, parameter.IniParamAddress.StartByte,
+                            parameter.IniParamAddress.StartBit, parameter.IniParamAddress.Length, (ulong) parameter.Value);
+                    }
                 }
             }
             catch (CITimeoutException)
@@ -686,8 +688,8 @@ namespace Zallevia.CPX.Control
         }
 
         /// <summary>
-        /// Ignores non-CPI modules. First() throws InvalidOperationException when a reported type
-        /// code has no entry in the INI CP module list, and that exception is not caught here.
+        /// Ignores non-CPI modules. A reported type code with no entry in the INI CP module list
+        /// is posted like an unknown module, and the CP modules stay as they were.
         /// </summary>
         public void ScanCIModules(int moduleNumber, ModuleInstance module)
         {
@@ -698,9 +700,19 @@ namespace Zallevia.CPX.Control
             {
                 CICPModuleData[] cpModuleDatas;
                 if (CommandsCPI.GetWholeCPIModuleData(this.connection, moduleNumber, out cpModuleDatas))
+                {
+                    foreach (CICPModuleData cpModuleData in cpModuleDatas)
+                    {
+                        if (!this.iniParser.CPIModules.Exists((CPXIniCPModule y) => y.Id == (long) cpModuleData.TypeCode))
+                        {
+                            this.postMessage(string.Format(CpxStrings.ModuleUnknown, "CP", cpModuleData.TypeCode));
+                            return;
+                        }
+                    }
                     (module as ModuleInstanceCPI).SetCPModules(
                         cpModuleDatas.Select(
                             (CICPModuleData x) => this.iniParser.CPIModules.First((CPXIniCPModule y) => y.Id == (long) x.TypeCode)).ToArray());
+                }
             }
             catch (CITimeoutException)
             {

@@ -427,10 +427,13 @@ namespace Zallevia.CPX.Control
                 // enums.
                 ret &= CommandsIdleMode.SetIdleMode(this.connection, (CIIdleMode)systemSettings.IdleModes.SelectedIndex);
                 ret &= CommandsFailSafe.SetFailSafeMode(this.connection, (CIFailSafeMode)systemSettings.FailSafeMode.SelectedIndex);
-                foreach (ParameterInstance p in systemSettings.SystemParameters)
+                if (systemSettings.SystemParameters != null)
                 {
-                    ret &= CommandsParameters.SetSystemParameterValue(this.connection,
-                        p.IniParamAddress.StartByte, p.IniParamAddress.StartBit, p.IniParamAddress.Length, (UInt64)p.Value);
+                    foreach (ParameterInstance p in systemSettings.SystemParameters)
+                    {
+                        ret &= CommandsParameters.SetSystemParameterValue(this.connection,
+                            p.IniParamAddress.StartByte, p.IniParamAddress.StartBit, p.IniParamAddress.Length, (UInt64)p.Value);
+                    }
                 }
                 ret &= WriteTraceParameters(systemSettings.TraceParameters);
                 return ret;
@@ -745,6 +748,16 @@ namespace Zallevia.CPX.Control
                 // The module number passed here is the device position of the CPI module.
                 if (CommandsCPI.GetWholeCPIModuleData(this.connection, moduleNumber, out cpis))
                 {
+                    // A type code missing from the ini is reported like an unknown module, and the
+                    // CP modules stay as they were.
+                    foreach (CICPModuleData cpi in cpis)
+                    {
+                        if (!iniParser.CPIModules.Exists(y => y.Id == (Int64)cpi.TypeCode))
+                        {
+                            postMessage(String.Format(CpxStrings.ModuleUnknown, "CP", cpi.TypeCode));
+                            return;
+                        }
+                    }
                     (module as ModuleInstanceCPI).SetCPModules(cpis.Select(
                         x => iniParser.CPIModules.First(y => y.Id == (Int64)x.TypeCode)).ToArray());
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Zallevia.CPX.Control.Resources;
 namespace Zallevia.CPX.Control
 {
@@ -26,8 +27,11 @@ namespace Zallevia.CPX.Control
 
         public string GetEditText(Model.IOChannel channel)
         {
-            // Example: raw 125 with factor 0.1 and format "0.0" shows "12.5".
-            return (decimal.Parse(nextFormat.GetEditText(channel)) * factor).ToString(formatString);
+            // Example: raw 125 with factor 0.1 and format "0.0" shows "12.5". A text that is no
+            // number, such as the wrapped format's size error, is shown as it is.
+            string text = nextFormat.GetEditText(channel);
+            decimal number;
+            return decimal.TryParse(text, NumberStyles.Float, null, out number) ? (number * factor).ToString(formatString) : text;
         }
 
         public void SetEditText(Model.IOChannel channel, string value)
@@ -35,15 +39,15 @@ namespace Zallevia.CPX.Control
             decimal result;
             if (decimal.TryParse(value, out result))
             {
-                // The scaled result is cast to the wrapped format's type, so integer targets drop
-                // the fraction: 12.57 / 0.1 stores 125.
+                // Integer targets get the scaled result without its fraction, 12.57 / 0.1 stores
+                // 125, and check its range themselves.
                 if (nextFormat is IOChannelFormatSignedInt)
                 {
-                    nextFormat.SetEditText(channel, ((long)(result / factor)).ToString());
+                    nextFormat.SetEditText(channel, decimal.Truncate(result / factor).ToString());
                 }
                 else if (nextFormat is IOChannelFormatUnsignedInt)
                 {
-                    nextFormat.SetEditText(channel, ((ulong)(result / factor)).ToString());
+                    nextFormat.SetEditText(channel, decimal.Truncate(result / factor).ToString());
                 }
                 else if (nextFormat is IOChannelFormatReal)
                 {
@@ -63,7 +67,9 @@ namespace Zallevia.CPX.Control
 
         public string GetDisplayText(Model.IOChannel channel)
         {
-            return (decimal.Parse(nextFormat.GetDisplayText(channel)) * factor).ToString(formatString);
+            string text = nextFormat.GetDisplayText(channel);
+            decimal number;
+            return decimal.TryParse(text, NumberStyles.Float, null, out number) ? (number * factor).ToString(formatString) : text;
         }
     }
 }

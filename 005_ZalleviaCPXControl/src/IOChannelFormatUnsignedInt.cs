@@ -16,8 +16,9 @@ namespace Zallevia.CPX.Control
         {
             ulong val_u;
 
-            // All bits below Size set; for Size 8 this gives 255. The input must not exceed it.
-            ulong mask = ~(ulong.MaxValue << channel.Size);
+            // All bits below Size set; for Size 8 this gives 255, for Size 64 ulong.MaxValue (a
+            // shift by 64 would shift by 0). The input must not exceed it.
+            ulong mask = channel.Size < 64 ? ~(ulong.MaxValue << channel.Size) : ulong.MaxValue;
 
             if (ulong.TryParse(value, out val_u) && val_u <= mask)
             {

@@ -336,7 +336,8 @@ namespace Zallevia.CPX.Control
         /// <returns></returns>
         private decimal GetDecimalValue(long value)
         {
-            if (this.IniParamDesc.Format == CPXIniParamFormat.signedValue)
+            if (this.IniParamDesc.Format == CPXIniParamFormat.signedValue ||
+                this.IniParamDesc.Format == CPXIniParamFormat.signedValue_2)
             {
                 byte[] bytes = BitConverter.GetBytes(value);
                 switch (this.IniParamAddress.Length)
@@ -433,7 +434,7 @@ namespace Zallevia.CPX.Control
                 case CPXIniParamFormat.octal_2:
                     try
                     {
-                        value = value.Replace(FormatSymbolOctal, String.Empty).Trim();
+                        value = value.Replace(FormatSymbolOctal, String.Empty).Replace(" ", String.Empty).Trim();
                         long newValue = Convert.ToInt64(value, 8);
 
                         if (newValue > this.Maximum)
@@ -453,7 +454,7 @@ namespace Zallevia.CPX.Control
                 case CPXIniParamFormat.hexadecimal_2:
                     try
                     {
-                        value = value.Replace(FormatSymbolHexadecimal, String.Empty).Trim();
+                        value = value.Replace(FormatSymbolHexadecimal, String.Empty).Replace(" ", String.Empty).Trim();
                         // Hex input above Maximum gets a range message, while input that cannot be
                         // parsed gets a hex-input message.
                         long newValue = Int64.Parse(value, NumberStyles.HexNumber);

@@ -110,7 +110,6 @@ namespace Zallevia.CPX.Control
         /// </summary>
         public byte[] GetMemoryBlock()
         {
-            // DetermineMemorySize uses Max, which throws on an empty list.
             byte[] memory = new byte[DetermineMemorySize()];
 
             foreach (ParameterInstance p in this)
@@ -187,7 +186,7 @@ namespace Zallevia.CPX.Control
         {
             // Size in bytes is the highest end bit rounded up: StartByte 2, StartBit 4, Length 8
             // end at bit 28, so 4 bytes.
-            return (int)Math.Ceiling((double)(this.Max(x => (x.IniParamAddress.StartByte * 8) + x.IniParamAddress.StartBit + x.IniParamAddress.Length)) / 8);
+            return (int)Math.Ceiling((double)(this.Select(x => (x.IniParamAddress.StartByte * 8) + x.IniParamAddress.StartBit + x.IniParamAddress.Length).DefaultIfEmpty().Max()) / 8);
         }
     }
 }

@@ -105,9 +105,9 @@ namespace Zallevia.CPX.Control
 
         private string ErrorNumberToString(int errornumber)
         {
-            // First throws when no error code has this id, so an unknown error number aborts
-            // Update.
-            return string.Format("{0} - {1}", errornumber, this.IniParser.ErrorCodes.First(x => x.Id == errornumber).Messages.ToString());
+            // An error number with no error code is shown without text.
+            var error = this.IniParser.ErrorCodes.FirstOrDefault(x => x.Id == errornumber);
+            return error == null ? errornumber.ToString() : string.Format("{0} - {1}", errornumber, error.Messages.ToString());
         }
         public void Clear()
         {

@@ -79,9 +79,9 @@ namespace Zallevia.CPX.Control.Serialization
             if (Parameters.SequenceEqual(other.Parameters) == false) return false;
             if (ReadOnlyParameters.SequenceEqual(other.ReadOnlyParameters) == false) return false;
             if (CPModules.SequenceEqual(other.CPModules) == false) return false;
-            // byte[] is compared by reference, so two arrays with equal contents but different
-            // instances make the states unequal.
-            if (Objects2CI2DO.SequenceEqual(other.Objects2CI2DO) == false) return false;
+            // The objects are compared by content, so states read back separately compare equal.
+            if (Objects2CI2DO.Count != other.Objects2CI2DO.Count) return false;
+            if (Objects2CI2DO.Zip(other.Objects2CI2DO, (a, b) => a.SequenceEqual(b)).Contains(false)) return false;
             if (ForceIChannels.SequenceEqual(other.ForceIChannels) == false) return false;
             if (ForceOChannels.SequenceEqual(other.ForceOChannels) == false) return false;
             if (IdleOChannels.SequenceEqual(other.IdleOChannels) == false) return false;
