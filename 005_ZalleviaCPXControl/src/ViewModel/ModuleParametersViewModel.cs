@@ -86,8 +86,8 @@ namespace Zallevia.CPX.Control.ViewModel
                 if (_module != null)
                 {
                     _module.ParameterListChanged += this.OnModuleParameterListChanged;
-                    // A new module only adds groups and never clears the old ones first, so it
-                    // relies on the collection being empty at this point.
+                    // Creating only appends, so the groups of the previous module are cleared first.
+                    ClearParameterGroups();
                     CreateParameterGroups();
                 }
                 else
@@ -121,8 +121,8 @@ namespace Zallevia.CPX.Control.ViewModel
 
                 foreach (var item in items)
                 {
-                    // Only items already present are switched; groups built later do not pick up
-                    // the current value here.
+                    // Only items already present are switched here; groups built later take the
+                    // value when they are created.
                     item.DisplayOnlineValueInfo = _displayOnlineValueInfo;
                 }
 
@@ -155,38 +155,20 @@ namespace Zallevia.CPX.Control.ViewModel
                 return;
             }
 
-            foreach (var group in ParameterGroups)
-            {
-                if (!isSTAThread)
-                {
-                    // Posted asynchronously, so each group is cleared later, after this method has
-                    // returned.
-                    DispatcherThread.BeginInvoke(
-                        new Action(() =>
-                        {
-                            group.Clear();
-                        }));
-                }
-                else
-                {
-                    group.Clear();
-                }
-            }
-
             if (!isSTAThread)
             {
-                // Posted after the group clears, so on the same dispatcher it runs after them and
-                // the collection is emptied last.
-                DispatcherThread.BeginInvoke(
-                    new Action(() =>
-                    {
-                        ParameterGroups.Clear();
-                    }));
+                // Posted asynchronously as a whole, so the collection is only read on the
+                // dispatcher thread and never while a build posted earlier is adding to it.
+                DispatcherThread.BeginInvoke(new Action(ClearParameterGroups));
+                return;
             }
-            else
+
+            foreach (var group in ParameterGroups)
             {
-                ParameterGroups.Clear();
+                group.Clear();
             }
+
+            ParameterGroups.Clear();
         }
 
         /// <summary>
@@ -201,6 +183,10 @@ namespace Zallevia.CPX.Control.ViewModel
             {
                 return;
             }
+
+            // Read now, so a build posted to the dispatcher builds this module even if Module has
+            // changed by the time it runs.
+            var moduleInstance = Module;
 
             // All groups are built and added inside one action so that the whole build can run on
             // the dispatcher thread as a unit.
@@ -219,11 +205,11 @@ namespace Zallevia.CPX.Control.ViewModel
 
                 // This module type keeps its parameters in separate module and channel lists, so
                 // it skips the grouping by Id and address type.
-                if (!(Module is ModuleInstance2CI2DO))
+                if (!(moduleInstance is ModuleInstance2CI2DO))
                 {
-                    foreach (var parameter in Module.Parameters)
+                    foreach (var parameter in moduleInstance.Parameters)
                     {
-                        if (Module is ModuleInstanceCPI)
+                        if (moduleInstance is ModuleInstanceCPI)
                         {
                             #region ModuleInstanceCPI special groups
                             // For this module type, Ids 512 to 515 go to the line 1 to 4 sections,
@@ -261,7 +247,7 @@ namespace Zallevia.CPX.Control.ViewModel
                         }
                         #endregion
                     }
-                    Module.ReadOnlyParameters.ForEach(parameter =>
+                    moduleInstance.ReadOnlyParameters.ForEach(parameter =>
                     {
                         //As Readonly labeled parameters reside in an adapter, they aren't readonly per se. Therefore, they need to be disabled after the creation of their view models.
                         var viewModel = ParameterListHelper.GetParameterEditorViewModels(parameter, true).ToList();
@@ -277,7 +263,7 @@ namespace Zallevia.CPX.Control.ViewModel
                 }
                 else
                 {
-                    var module = (ModuleInstance2CI2DO)Module;
+                    var module = (ModuleInstance2CI2DO)moduleInstance;
 
                     foreach (var parameter in module.ParametersModule)
                     {
@@ -354,6 +340,12 @@ namespace Zallevia.CPX.Control.ViewModel
                 if (moduleSpecificSectionChannel1.Items.Any())
                 {
                     ParameterGroups.Add(moduleSpecificSectionChannel1);
+                }
+
+                // The new items show live values as the current setting says.
+                foreach (var item in ParameterGroups.SelectMany(group => group.Items.OfType<ParameterListHelper.IOnlineValueParameterViewModel>()))
+                {
+                    item.DisplayOnlineValueInfo = _displayOnlineValueInfo;
                 }
             };
 

@@ -88,6 +88,7 @@ namespace Zallevia.CPX.Control.ViewModel
                 if (_systemSettings != null)
                 {
                     _systemSettings.CBusMasterChanged += this.SystemSettingsOnCBusMasterChanged;
+                    this.ClearParameterGroups();
                     this.CreateParameterGroups();
                 }
                 else
@@ -149,13 +150,8 @@ namespace Zallevia.CPX.Control.ViewModel
         private void SystemSettingsOnCBusMasterChanged(object sender, EventArgs eventArgs)
         {
             this.ClearParameterGroups();
-            // When SystemParameters is null the collection stays empty, so the group carrying the
-            // no-master notice is not shown in this case.
-            if (_systemSettings.SystemParameters == null)
-            {
-                return;
-            }
-
+            // When SystemParameters is null the group is still created, carrying the no-master
+            // notice.
             this.CreateParameterGroups();
         }
 
@@ -177,6 +173,12 @@ namespace Zallevia.CPX.Control.ViewModel
             else
             {
                 systemParamGroup.InfoBox = _infoBoxViewModel;
+            }
+
+            // The new items show live values as the current setting says.
+            foreach (var item in systemParamGroup.Items.OfType<ParameterListHelper.IOnlineValueParameterViewModel>())
+            {
+                item.DisplayOnlineValueInfo = _displayOnlineValueInfo;
             }
 
             this.ParameterGroups.Add(systemParamGroup);

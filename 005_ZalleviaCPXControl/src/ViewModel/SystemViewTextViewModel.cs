@@ -137,7 +137,7 @@ namespace Zallevia.CPX.Control.ViewModel
     /// </summary>
     private void Modules_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
-      // A reset carries no item lists, so every module in the sender is subscribed again.
+      // A reset carries no item lists, so every module in the sender is subscribed again, once.
       if (e.Action == NotifyCollectionChangedAction.Reset)
       {
         var source = sender as ModuleList;
@@ -145,6 +145,7 @@ namespace Zallevia.CPX.Control.ViewModel
         {
           foreach (var s in source)
           {
+            s.PropertyChanged -= OnModulePropertyChanged;
             s.PropertyChanged += OnModulePropertyChanged;
           }
         }

@@ -70,6 +70,7 @@ namespace Zallevia.CPX.Control.ViewModel
                 if (_systemSettings != null)
                 {
                     _systemSettings.CBusMasterChanged += this.SystemSettingsOnCBusMasterChanged;
+                    this.ClearParameterGroups();
                     this.CreateParameterGroups();
                 }
                 else
@@ -149,6 +150,12 @@ namespace Zallevia.CPX.Control.ViewModel
             foreach (var parameter in _systemSettings.TraceParameters)
             {
                 traceParamGroup.AddItems(ParameterListHelper.GetParameterEditorViewModels(parameter));
+            }
+
+            // The new items show live values as the current setting says.
+            foreach (var item in traceParamGroup.Items.OfType<ParameterListHelper.IOnlineValueParameterViewModel>())
+            {
+                item.DisplayOnlineValueInfo = _displayOnlineValueInfo;
             }
 
             // The trace group is added even when it has no items, and no notice is attached to it.
