@@ -27,11 +27,7 @@ namespace Zallevia.CPX.Control
 
         public string GetEditText(Model.IOChannel channel)
         {
-            // Example: raw 125 with factor 0.1 and format "0.0" shows "12.5". A text that is no
-            // number, such as the wrapped format's size error, is shown as it is.
-            string text = nextFormat.GetEditText(channel);
-            decimal number;
-            return decimal.TryParse(text, NumberStyles.Float, null, out number) ? (number * factor).ToString(formatString) : text;
+            return Scale(nextFormat.GetEditText(channel));
         }
 
         public void SetEditText(Model.IOChannel channel, string value)
@@ -41,11 +37,7 @@ namespace Zallevia.CPX.Control
             {
                 // Integer targets get the scaled result without its fraction, 12.57 / 0.1 stores
                 // 125, and check its range themselves.
-                if (nextFormat is IOChannelFormatSignedInt)
-                {
-                    nextFormat.SetEditText(channel, decimal.Truncate(result / factor).ToString());
-                }
-                else if (nextFormat is IOChannelFormatUnsignedInt)
+                if (nextFormat is IOChannelFormatSignedInt || nextFormat is IOChannelFormatUnsignedInt)
                 {
                     nextFormat.SetEditText(channel, decimal.Truncate(result / factor).ToString());
                 }
@@ -67,7 +59,13 @@ namespace Zallevia.CPX.Control
 
         public string GetDisplayText(Model.IOChannel channel)
         {
-            string text = nextFormat.GetDisplayText(channel);
+            return Scale(nextFormat.GetDisplayText(channel));
+        }
+
+        private string Scale(string text)
+        {
+            // Example: raw 125 with factor 0.1 and format "0.0" shows "12.5". A text that is no
+            // number, such as the wrapped format's size error, is shown as it is.
             decimal number;
             return decimal.TryParse(text, NumberStyles.Float, null, out number) ? (number * factor).ToString(formatString) : text;
         }
