@@ -235,13 +235,13 @@ namespace Zallevia.CPX.Control.ViewModel
                         #region Add parameters to specific group
                         switch (parameter.IniParamAddress.Type)
                         {
-                            case CPXIniParamType.P:
+                            case CPXIniParamType.Module:
                                 cpxParGroup.AddItems(ParameterListHelper.GetParameterEditorViewModels(parameter));
                                 break;
-                            case CPXIniParamType.I:
+                            case CPXIniParamType.Input:
                                 inputsGroup.AddItems(ParameterListHelper.GetParameterEditorViewModels(parameter));
                                 break;
-                            case CPXIniParamType.O:
+                            case CPXIniParamType.Output:
                                 outputsGroup.AddItems(ParameterListHelper.GetParameterEditorViewModels(parameter));
                                 break;
                         }
@@ -250,15 +250,15 @@ namespace Zallevia.CPX.Control.ViewModel
                     moduleInstance.ReadOnlyParameters.ForEach(parameter =>
                     {
                         //As Readonly labeled parameters reside in an adapter, they aren't readonly per se. Therefore, they need to be disabled after the creation of their view models.
-                        var viewModel = ParameterListHelper.GetParameterEditorViewModels(parameter, true).ToList();
+                        var viewModels = ParameterListHelper.GetParameterEditorViewModels(parameter, true).ToList();
 
-                        var nonParameterBaseViewModels = viewModel.OfType<ParameterBaseViewModel>();
-                        foreach (var nonParameterBaseViewModel in nonParameterBaseViewModels)
+                        var parameterBaseViewModels = viewModels.OfType<ParameterBaseViewModel>();
+                        foreach (var parameterBaseViewModel in parameterBaseViewModels)
                         {
-                            nonParameterBaseViewModel.IsEnabled = false;
+                            parameterBaseViewModel.IsEnabled = false;
                         }
 
-                        moduleReadonlyGroup.AddItems(viewModel);
+                        moduleReadonlyGroup.AddItems(viewModels);
                     });
                 }
                 else
