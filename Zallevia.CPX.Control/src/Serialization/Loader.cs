@@ -25,8 +25,7 @@ namespace Zallevia.CPX.Control.Serialization
             system.Modules.Clear();
             foreach (var ms in state.Modules)
             {
-                ModuleInstance module = Load(ms);
-                system.Modules.Add(module);
+                system.Modules.Add(Load(ms));
             }
 
             // Settings are replaced with a new object, so handlers attached to the old

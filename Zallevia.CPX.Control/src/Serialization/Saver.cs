@@ -19,8 +19,7 @@ namespace Zallevia.CPX.Control.Serialization
             state.Modules = new List<ModuleState>();
             foreach (var module in system.Modules)
             {
-                ModuleState ms = Save(module);
-                state.Modules.Add(ms);
+                state.Modules.Add(Save(module));
             }
 
             return state;

@@ -207,7 +207,7 @@ namespace Zallevia.CPX.Control.ViewModel
             var vm = SystemViewEntryViewModels.FirstOrDefault(x => x.Module == module);
             // The target index is read from the already moved module list, so the entry lands
             // where its module now sits.
-            SystemViewEntryViewModels.Move(SystemViewEntryViewModels.IndexOf(vm), _cpxSystem.Modules.IndexOf((ModuleInstance)module));
+            SystemViewEntryViewModels.Move(SystemViewEntryViewModels.IndexOf(vm), _cpxSystem.Modules.IndexOf(module));
           }
         }
       }
