@@ -778,13 +778,13 @@ namespace Zallevia.CPX.IniParser
                 int j = 0;
                 int parsedprmTextNumber;
                 CPXIniParamText table = new CPXIniParamText();
-                var validSections = new System.Collections.Generic.List<uint>();
+                var validIndices = new System.Collections.Generic.List<uint>();
                 //Determine the section number from the section name.
                 if (Int32.TryParse(section.Name.Substring("PrmText".Length), out parsedprmTextNumber))
                 {
                     table.Id = parsedprmTextNumber;
 
-                    validSections.Clear();
+                    validIndices.Clear();
                     uint i = 0;
                     while (true) 
                     {
@@ -796,7 +796,7 @@ namespace Zallevia.CPX.IniParser
                                 break;
                         } else 
                         {
-                            validSections.Add(i);
+                            validIndices.Add(i);
                             j = 0;
                         }
                         i++;
@@ -804,7 +804,7 @@ namespace Zallevia.CPX.IniParser
                     table.Items = new List<CPXIniParamTextEntry>();
                     // Only indices that exist in the first language are kept. Texts for other
                     // languages are read for exactly those indices.
-                    foreach (uint idx in validSections)
+                    foreach (uint idx in validIndices)
                     {
                         var text = new CPXIniText();
                         foreach (var lang in languages)

@@ -68,9 +68,9 @@ namespace Zallevia.CPX.IniParser
         /// Find returns the first class with a matching id, or null if there is none. It throws if
         /// Classes is null.
         /// </summary>
-        public CPXIniClass GetById(int i)
+        public CPXIniClass GetById(int id)
         {
-            return Classes.Find(c => c.Id == i);
+            return Classes.Find(c => c.Id == id);
         }
     }
 
@@ -389,27 +389,27 @@ namespace Zallevia.CPX.IniParser
         /// Returns null when no parameter in the group has this id. It throws if the group's list
         /// was never assigned.
         /// </summary>
-        public CPXIniParameter Get(CPXIniParameterGroup c, int id)
+        public CPXIniParameter Get(CPXIniParameterGroup group, int id)
         {
-            return GetGroupByEnum(c).Find(d => d.Id == id);
+            return GetGroupByEnum(group).Find(d => d.Id == id);
         }
 
         /// <summary>
         /// Resolves an address to its parameter definition through the address's Group and Number.
         /// This is the same lookup as Get(group, id).
         /// </summary>
-        public CPXIniParameter Get(CPXIniParamAddress c)
+        public CPXIniParameter Get(CPXIniParamAddress address)
         {
-            return GetGroupByEnum(c.Group).Find(d => d.Id == c.Number);
+            return GetGroupByEnum(address.Group).Find(d => d.Id == address.Number);
         }
 
         /// <summary>
         /// Maps each group to its own list. An unknown group falls back to Items, so a lookup with
         /// it searches the Param list.
         /// </summary>
-        public List<CPXIniParameter> GetGroupByEnum(CPXIniParameterGroup c)
+        public List<CPXIniParameter> GetGroupByEnum(CPXIniParameterGroup group)
         {
-            switch (c)
+            switch (group)
             {
                 case CPXIniParameterGroup.Param:
                     return Items;
