@@ -40,11 +40,9 @@ namespace Zallevia.CPX.OrderCode
         {
             int multi = 1;
 
-            List<string> tmp = new List<string>();
             ElectricModule actModule;
             while (rest.Length > 0) {
                 string orderCode = "";
-                tmp.Clear();
 
                 multi = getAndRemoveMultiplier(ref rest);
 
@@ -86,13 +84,11 @@ namespace Zallevia.CPX.OrderCode
             while (matches)
             {
                 counter++;
-                string test=rest.Substring(0, counter);
-                matches = int.TryParse(test, out value);
+                matches = int.TryParse(rest.Substring(0, counter), out value);
             }
             if(counter>1)
             {
-                string tmp=rest.Substring(0, counter-1);
-                int.TryParse(tmp, out value);
+                int.TryParse(rest.Substring(0, counter-1), out value);
 
                 rest = rest.Substring(counter - 1);
                 return value;

@@ -265,8 +265,7 @@ namespace Zallevia.CPX.OrderCode
             {
                 substring = lastBlock.Substring(lastBlock.Length - 2);
 
-                bool result = int.TryParse(substring, out multi);
-                if (result)
+                if (int.TryParse(substring, out multi))
                     return multi;
             }
 
@@ -274,8 +273,7 @@ namespace Zallevia.CPX.OrderCode
             {
                 substring = lastBlock.Substring(lastBlock.Length - 1);
 
-                bool result = int.TryParse(substring, out multi);
-                if (result)
+                if (int.TryParse(substring, out multi))
                     return multi;
 
             }
