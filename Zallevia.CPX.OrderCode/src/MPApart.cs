@@ -183,11 +183,11 @@ namespace Zallevia.CPX.OrderCode
 
                 rest = rest.Substring(mt.Length);
 
-                Valve block = null;
+                Valve valve = null;
                 for (int i = 0; i < multi; i++)
                 {
-                    block = new Valve(mt);
-                    Valves.Add(block);
+                    valve = new Valve(mt);
+                    Valves.Add(valve);
                 }
 
                 code = "";
@@ -196,16 +196,16 @@ namespace Zallevia.CPX.OrderCode
                 {
                     // A whole option is taken at once, so a type letter inside it (the A of PA)
                     // does not end the option text, and its digits (V12) count nothing.
-                    Option option = block.Options.FirstOrDefault(o => rest.StartsWith(o.Key));
+                    Option option = valve.Options.FirstOrDefault(o => rest.StartsWith(o.Key));
                     int length = option == null ? 1 : option.Key.Length;
                     code += rest.Substring(0, length);
                     rest = rest.Substring(length);
                     if (option != null)
                         countStart = code.Length;
                 }
-                // Only the last valve of a repeated group gets options; a count of 0 leaves block
+                // Only the last valve of a repeated group gets options; a count of 0 leaves valve
                 // null.
-                block.Options.ForEach(o => o.Value = code.Contains(o.Key));
+                valve.Options.ForEach(o => o.Value = code.Contains(o.Key));
             }
         }
         private void ParseModuleBlocks(string rest)
