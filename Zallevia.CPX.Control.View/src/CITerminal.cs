@@ -16,7 +16,7 @@ namespace Zallevia.CPX.Control.View
         /// <summary>
         /// Set by a manual send so that the next reply is logged even when "Log all" is off.
         /// </summary>
-        bool next;
+        bool logNextReply;
 
         public ICIConnection Connection
         {
@@ -36,7 +36,7 @@ namespace Zallevia.CPX.Control.View
         void _Connection_CommandSent(object sender, ComandSentEventArgs e)
         {
             // The non-short-circuit | evaluates both sides; the result is the same as ||.
-            if (checkBoxlogAll.IsChecked.Value | next)
+            if (checkBoxlogAll.IsChecked.Value | logNextReply)
             {
                 txtContent.Text += String.Format("\n{0}={1}", e.Command, e.Answer);
                 // Scrolls only when the view was already at the bottom, so a user reading older
@@ -46,7 +46,7 @@ namespace Zallevia.CPX.Control.View
                     Scroller.ScrollToEnd();
 
                 }
-                next = false;
+                logNextReply = false;
             }
         }
 
@@ -69,7 +69,7 @@ namespace Zallevia.CPX.Control.View
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            next = true;
+            logNextReply = true;
             string answer;
 
             Connection.Send(Input.Text, out answer);

@@ -29,12 +29,12 @@ namespace Zallevia.CPX.Control.View
         {
             if (moduleInstance != null)
             {
-                moduleInstance.ParameterListChanged -= new EventHandler(moduleInstance_CPModuleListChanged);
+                moduleInstance.ParameterListChanged -= new EventHandler(moduleInstance_ParameterListChanged);
             }
             moduleInstance = this.DataContext as ModuleInstance;
             if (moduleInstance != null)
             {
-                moduleInstance.ParameterListChanged += new EventHandler(moduleInstance_CPModuleListChanged);
+                moduleInstance.ParameterListChanged += new EventHandler(moduleInstance_ParameterListChanged);
                 updateCPModules();
             }
             else
@@ -43,7 +43,7 @@ namespace Zallevia.CPX.Control.View
             }
         }
 
-        void moduleInstance_CPModuleListChanged(object sender, EventArgs e)
+        void moduleInstance_ParameterListChanged(object sender, EventArgs e)
         {
             updateCPModules();
         }

@@ -32,7 +32,7 @@ namespace Zallevia.CPX.Control.View
         /// <summary>
         /// Timer for automatic update of trace window.
         /// </summary>
-        DispatcherTimer d;
+        DispatcherTimer refreshTimer;
 
         /// <summary>
         /// Creates a new TraceView.
@@ -43,11 +43,11 @@ namespace Zallevia.CPX.Control.View
 
             // The timer is created stopped; it only runs while the AutoRefresh box is checked, so
             // the trace is not polled unless asked for.
-            d = new DispatcherTimer();
+            refreshTimer = new DispatcherTimer();
             // One tick per second, so with auto refresh on the grid is at most one second behind
             // the trace.
-            d.Interval = TimeSpan.FromMilliseconds(1000);
-            d.Tick += new EventHandler(d_Tick);
+            refreshTimer.Interval = TimeSpan.FromMilliseconds(1000);
+            refreshTimer.Tick += new EventHandler(refreshTimer_Tick);
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace Zallevia.CPX.Control.View
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void d_Tick(object sender, EventArgs e)
+        void refreshTimer_Tick(object sender, EventArgs e)
         {
             // A DispatcherTimer ticks on the UI thread, so the update can touch bound data
             // directly; this assumes Trace has been set before auto refresh is switched on.
@@ -83,11 +83,11 @@ namespace Zallevia.CPX.Control.View
             // both checking and unchecking.
             if (AutoRefresh.IsChecked.Value)
             {
-                d.Start();
+                refreshTimer.Start();
             }
             else
             {
-                d.Stop();
+                refreshTimer.Stop();
             }
         }
 
@@ -101,7 +101,7 @@ namespace Zallevia.CPX.Control.View
             // Unchecking first keeps the box in step with the stopped timer, so a reloaded view
             // does not show auto refresh as on while nothing ticks.
             AutoRefresh.IsChecked = false;
-            d.Stop();
+            refreshTimer.Stop();
         }
 
         /// <summary>
