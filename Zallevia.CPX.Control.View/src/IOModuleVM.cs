@@ -16,7 +16,7 @@ namespace Zallevia.CPX.Control.View
             Channels = new ObservableCollection<IOChannelVM>();
             foreach (var c in type == IOViewIOType.Input ? m.ChannelSettings.ForceIChannels : m.ChannelSettings.ForceOChannels)
             {
-                Channels.Add(new IOChannelVM() { Bitsize = (int)c.Size });
+                Channels.Add(new IOChannelVM() { Bitsize = c.Size });
             }
         }
         public string Name { get; set; }

@@ -108,7 +108,7 @@ namespace Zallevia.CPX.Control.View
 
         private void grid_MouseMove(object sender, MouseEventArgs e)
         {
-            this.updatePreviewElement((element) => { return e.GetPosition(element) as Point?; });
+            this.updatePreviewElement((element) => { return e.GetPosition(element); });
         }
 
         private void grid_DragOver(object sender, DragEventArgs e)
