@@ -118,7 +118,7 @@ namespace Zallevia.CPX.Control
         /// </summary>
         private bool Compare(ModuleInstance module, CIModuleInfo ciModule)
         {
-            if (module.CPXIniModule.Code != (long) ciModule.Code || module.CPXIniModule.Subcode != (long) ciModule.Subcode)
+            if (module.CPXIniModule.Code != ciModule.Code || module.CPXIniModule.Subcode != ciModule.Subcode)
                 return false;
 
             if (module is ModuleInstanceCPI)
@@ -132,7 +132,7 @@ namespace Zallevia.CPX.Control
                         // index 6 is line 1, slot 2.
                         for (int k = 0; k < cpModuleDatas.Length; k++)
                         {
-                            if ((long) cpModuleDatas[k].TypeCode !=
+                            if (cpModuleDatas[k].TypeCode !=
                                 (module as ModuleInstanceCPI).GetCPModule(k/4, k%4).Id)
                                 return false;
                         }
@@ -227,7 +227,7 @@ namespace Zallevia.CPX.Control
 
                 // Serial-format read-only values are only the low part of a wider value. They are
                 // held back until the module serial has been read.
-                Dictionary<ParameterInstance, long> dictionary = new Dictionary<ParameterInstance, long>();
+                Dictionary<ParameterInstance, long> serialParameters = new Dictionary<ParameterInstance, long>();
                 foreach (ParameterInstance parameter in module.ReadOnlyParameters)
                 {
                     if (CommandsParameters.GetModuleParameterReadOnlyValue(this.connection, moduleNumber,
@@ -235,7 +235,7 @@ namespace Zallevia.CPX.Control
                         parameter.IniParamAddress.Length, out val))
                     {
                         if (parameter.IniParamDesc.Format == CPXIniParamFormat.SerialValue)
-                            dictionary.Add(parameter, (long) val);
+                            serialParameters.Add(parameter, (long) val);
                         else
                             parameter.Value = (long) val;
                     }
@@ -248,8 +248,8 @@ namespace Zallevia.CPX.Control
                     // example, value 0x12 with serial bytes 1 to 3 equal to 0xAA, 0xBB, 0xCC gives
                     // 0xCCBBAA00000012. If the serial read fails, these parameters are not updated
                     // at all.
-                    foreach (KeyValuePair<ParameterInstance, long> dic in dictionary)
-                        dic.Key.Value = dic.Value | (long) serial[1] << 24 | (long) serial[2] << 32 | (long) serial[3] << 40;
+                    foreach (KeyValuePair<ParameterInstance, long> pair in serialParameters)
+                        pair.Key.Value = pair.Value | (long) serial[1] << 24 | (long) serial[2] << 32 | (long) serial[3] << 40;
                     // Lower-case hex of the first four serial bytes, two digits each, for example
                     // "0a1b2c3d".
                     module.Serial = string.Format("{0:x2}{1:x2}{2:x2}{3:x2}", serial[0], serial[1], serial[2], serial[3]);
@@ -703,7 +703,7 @@ namespace Zallevia.CPX.Control
                 {
                     foreach (CICPModuleData cpModuleData in cpModuleDatas)
                     {
-                        if (!this.iniParser.CPIModules.Exists((CPXIniCPModule y) => y.Id == (long) cpModuleData.TypeCode))
+                        if (!this.iniParser.CPIModules.Exists((CPXIniCPModule y) => y.Id == cpModuleData.TypeCode))
                         {
                             this.postMessage(string.Format(CpxStrings.ModuleUnknown, "CP", cpModuleData.TypeCode));
                             return;
@@ -711,7 +711,7 @@ namespace Zallevia.CPX.Control
                     }
                     (module as ModuleInstanceCPI).SetCPModules(
                         cpModuleDatas.Select(
-                            (CICPModuleData x) => this.iniParser.CPIModules.First((CPXIniCPModule y) => y.Id == (long) x.TypeCode)).ToArray());
+                            (CICPModuleData x) => this.iniParser.CPIModules.First((CPXIniCPModule y) => y.Id == x.TypeCode)).ToArray());
                 }
             }
             catch (CITimeoutException)
@@ -775,22 +775,22 @@ namespace Zallevia.CPX.Control
 
                     for (int j = 0; j < moduleInstance.ChannelSettings.ForceIChannels.Count; j++)
                     {
-                        int diagnosis2;
-                        if (CommandsDiagnosis.GetInputChannelDiagnosis(this.connection, i, j, out diagnosis2))
-                            moduleInstance.ChannelSettings.ForceIChannels[j].Diagnosis = diagnosis2;
+                        int channelDiagnosis;
+                        if (CommandsDiagnosis.GetInputChannelDiagnosis(this.connection, i, j, out channelDiagnosis))
+                            moduleInstance.ChannelSettings.ForceIChannels[j].Diagnosis = channelDiagnosis;
                     }
 
                     for (int k = 0; k < moduleInstance.ChannelSettings.ForceOChannels.Count; k++)
                     {
-                        int diagnosis3;
-                        if (CommandsDiagnosis.GetOutputChannelDiagnosis(this.connection, i, k, out diagnosis3))
+                        int channelDiagnosis;
+                        if (CommandsDiagnosis.GetOutputChannelDiagnosis(this.connection, i, k, out channelDiagnosis))
                         {
-                            moduleInstance.ChannelSettings.ForceOChannels[k].Diagnosis = diagnosis3;
+                            moduleInstance.ChannelSettings.ForceOChannels[k].Diagnosis = channelDiagnosis;
                             // Idle and fail-safe channels share the output diagnosis. They must
                             // have at least as many entries as ForceOChannels, or the indexing
                             // throws.
-                            moduleInstance.ChannelSettings.IdleOChannels[k].Diagnosis = diagnosis3;
-                            moduleInstance.ChannelSettings.FailSafeOChannels[k].Diagnosis = diagnosis3;
+                            moduleInstance.ChannelSettings.IdleOChannels[k].Diagnosis = channelDiagnosis;
+                            moduleInstance.ChannelSettings.FailSafeOChannels[k].Diagnosis = channelDiagnosis;
                         }
                     }
                 }

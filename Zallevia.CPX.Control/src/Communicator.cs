@@ -100,7 +100,7 @@ namespace Zallevia.CPX.Control
                     {
                         for (int i = 0; i < ciCPModules.Length; i++)
                         {
-                            if ((long)ciCPModules[i].TypeCode != (module as ModuleInstanceCPI).GetCPModule(i / 4, i % 4).Id)
+                            if (ciCPModules[i].TypeCode != (module as ModuleInstanceCPI).GetCPModule(i / 4, i % 4).Id)
                                 return false;
                         }
                     }
@@ -175,16 +175,16 @@ namespace Zallevia.CPX.Control
         {
             try
             {
-                Boolean readRegularParameter = true;
+                Boolean readReadOnlyParameter = true;
                 UInt64 value;
                 if (CommandsParameters.GetModuleParameterValue(this.connection, moduleNumber,
                     p.IniParamAddress.StartByte, p.IniParamAddress.StartBit, p.IniParamAddress.Length, out value))
                 {
                     p.Value = (Int64)value;
-                    readRegularParameter = false;
+                    readReadOnlyParameter = false;
                 }
 
-                if (readRegularParameter)
+                if (readReadOnlyParameter)
                 {
                     if (CommandsParameters.GetModuleParameterReadOnlyValue(this.connection, moduleNumber,
                         p.IniParamAddress.StartByte, p.IniParamAddress.StartBit, p.IniParamAddress.Length, out value))
@@ -279,12 +279,12 @@ namespace Zallevia.CPX.Control
 
                 if (module is ModuleInstance2CI2DO)
                 {
-                    Byte[] data2;
+                    Byte[] objectData;
                     // Reads refresh only ObjectsDisplay, while the writes below send ObjectsAll.
                     foreach (var po in (module as ModuleInstance2CI2DO).ObjectsDisplay)
                     {
-                        if (Commands2CI2DO.Get2CI2DOObject(this.connection, moduleNumber, po.Channel, po.Address, out data2))
-                            po.Data = data2;
+                        if (Commands2CI2DO.Get2CI2DOObject(this.connection, moduleNumber, po.Channel, po.Address, out objectData))
+                            po.Data = objectData;
                     }
                 }
             }
@@ -744,22 +744,22 @@ namespace Zallevia.CPX.Control
             if (!(module is ModuleInstanceCPI)) return;
             try
             {
-                CICPModuleData[] cpis;
+                CICPModuleData[] cpModules;
                 // The module number passed here is the device position of the CPI module.
-                if (CommandsCPI.GetWholeCPIModuleData(this.connection, moduleNumber, out cpis))
+                if (CommandsCPI.GetWholeCPIModuleData(this.connection, moduleNumber, out cpModules))
                 {
                     // A type code missing from the ini is reported like an unknown module, and the
                     // CP modules stay as they were.
-                    foreach (CICPModuleData cpi in cpis)
+                    foreach (CICPModuleData cpModule in cpModules)
                     {
-                        if (!iniParser.CPIModules.Exists(y => y.Id == (Int64)cpi.TypeCode))
+                        if (!iniParser.CPIModules.Exists(y => y.Id == cpModule.TypeCode))
                         {
-                            postMessage(String.Format(CpxStrings.ModuleUnknown, "CP", cpi.TypeCode));
+                            postMessage(String.Format(CpxStrings.ModuleUnknown, "CP", cpModule.TypeCode));
                             return;
                         }
                     }
-                    (module as ModuleInstanceCPI).SetCPModules(cpis.Select(
-                        x => iniParser.CPIModules.First(y => y.Id == (Int64)x.TypeCode)).ToArray());
+                    (module as ModuleInstanceCPI).SetCPModules(cpModules.Select(
+                        x => iniParser.CPIModules.First(y => y.Id == x.TypeCode)).ToArray());
                 }
             }
             catch (CITimeoutException)
