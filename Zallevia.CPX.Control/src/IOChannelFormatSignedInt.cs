@@ -19,8 +19,7 @@ namespace Zallevia.CPX.Control
                 case 16:
                     return BitConverter.ToInt16(BitConverter.GetBytes(channel.Value), 6).ToString();
                 case 32:
-                    var value = BitConverter.ToInt32(BitConverter.GetBytes(channel.Value), 4);
-                    return value.ToString();
+                    return BitConverter.ToInt32(BitConverter.GetBytes(channel.Value), 4).ToString();
                 case 64:
                     return BitConverter.ToInt64(BitConverter.GetBytes(channel.Value), 0).ToString();
                 // Unsupported sizes return an error text instead of a number.

@@ -69,15 +69,15 @@ namespace Zallevia.CPX.Control
             this.Minimum = 0;
 
             // Maximum
-            this.Maximum = (decimal)(Math.Pow(2, (double)this.IniParamAddress.Length) - 1);
+            this.Maximum = (decimal)(Math.Pow(2, this.IniParamAddress.Length) - 1);
 
             // Use ini-range, if defined.
             if (this.IniParamDesc.RangeMin != 0)
-                this.Minimum = (decimal)this.IniParamDesc.RangeMin;
+                this.Minimum = this.IniParamDesc.RangeMin;
 
             // Use ini-range, if defined, and smaller to the address-dependant maximum.
-            if (this.IniParamDesc.RangeMax != 0 && (decimal)this.IniParamDesc.RangeMax < this.Maximum)
-                this.Maximum = (decimal)this.IniParamDesc.RangeMax;
+            if (this.IniParamDesc.RangeMax != 0 && this.IniParamDesc.RangeMax < this.Maximum)
+                this.Maximum = this.IniParamDesc.RangeMax;
 
             // When there is no limitation in ini-file, calculate minimum and maximum range dynamically
             if (this.IniParamDesc.Format == CPXIniParamFormat.signedValue ||
@@ -347,23 +347,23 @@ namespace Zallevia.CPX.Control
                         // because byte 1 is set to 0xFF before ToInt16.
                         if (bytes[0] > 127)
                             bytes[1] = 0xff; //Negative value
-                        return (decimal)BitConverter.ToInt16(bytes, 0);
+                        return BitConverter.ToInt16(bytes, 0);
                     case 16:
-                        return (decimal)BitConverter.ToInt16(bytes, 0);
+                        return BitConverter.ToInt16(bytes, 0);
                     case 24:
                         // A 24-bit value is widened the same way: byte 3 is set when the top bit
                         // of byte 2 is set.
                         if (bytes[2] > 127)
                             bytes[3] = 0xff; //Negative value
-                        return (decimal)BitConverter.ToInt32(bytes, 0);
+                        return BitConverter.ToInt32(bytes, 0);
                     case 32:
-                        return (decimal)BitConverter.ToInt32(bytes, 0);
+                        return BitConverter.ToInt32(bytes, 0);
                     case 64:
-                        return (decimal)BitConverter.ToInt64(bytes, 0);
+                        return BitConverter.ToInt64(bytes, 0);
                 }
             }
 
-            return (decimal)value;
+            return value;
         }
 
         /// <summary>
@@ -641,7 +641,7 @@ namespace Zallevia.CPX.Control
 
                     //Spaces after 4 chars
                     if (this.IniParamDesc.Format == CPXIniParamFormat.hexadecimal_2)
-                        hexString = String.Join(" ", SplitStringToParts(hexString, 4)); ;
+                        hexString = String.Join(" ", SplitStringToParts(hexString, 4));
 
                     return hexString;
 
