@@ -355,7 +355,7 @@ namespace Zallevia.CPX.Control
         /// Handlers are detached while the mode pair and the list are adjusted, so the assignments
         /// below and in updateParameterList do not call this method again.
         /// </summary>
-        private void some_ValueChanged(object sender, EventArgs e)
+        private void modeOrEncoder_ValueChanged(object sender, EventArgs e)
         {
             UnregisterChanges();
             // Mode 9 on one channel forces the other channel to mode 7. Channel 0 is checked
@@ -704,18 +704,18 @@ namespace Zallevia.CPX.Control
         /// </summary>
         private void RegisterChanges()
         {
-            modeCh0.ValueChanged += some_ValueChanged;
-            modeCh1.ValueChanged += some_ValueChanged;
-            encoderCh0.ValueChanged += some_ValueChanged;
-            encoderCh1.ValueChanged += some_ValueChanged;
+            modeCh0.ValueChanged += modeOrEncoder_ValueChanged;
+            modeCh1.ValueChanged += modeOrEncoder_ValueChanged;
+            encoderCh0.ValueChanged += modeOrEncoder_ValueChanged;
+            encoderCh1.ValueChanged += modeOrEncoder_ValueChanged;
         }
 
         private void UnregisterChanges()
         {
-            modeCh0.ValueChanged -= some_ValueChanged;
-            modeCh1.ValueChanged -= some_ValueChanged;
-            encoderCh0.ValueChanged -= some_ValueChanged;
-            encoderCh1.ValueChanged -= some_ValueChanged;
+            modeCh0.ValueChanged -= modeOrEncoder_ValueChanged;
+            modeCh1.ValueChanged -= modeOrEncoder_ValueChanged;
+            encoderCh0.ValueChanged -= modeOrEncoder_ValueChanged;
+            encoderCh1.ValueChanged -= modeOrEncoder_ValueChanged;
         }
 
         #endregion

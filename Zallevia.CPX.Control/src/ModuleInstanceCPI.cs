@@ -15,7 +15,6 @@ namespace Zallevia.CPX.Control
         public ModuleInstanceCPI(CPXIniParser iniParser)
             : base(iniParser)
         {
-            return;
         }
 
         public override event EventHandler ParameterListChanged;
@@ -64,16 +63,16 @@ namespace Zallevia.CPX.Control
                 {
                     // Each line parameter must have at least four sub-parameters, one per module
                     // slot.
-                    ParameterInstance moduleInstance = lineParameterInstance.SubParameters[moduleIndex];
-                    moduleInstance.Name = String.Format("{0} {1}: {2}", Resources.CpxStrings._Module, moduleIndex, cpModules[lineIndex, moduleIndex].Text);
-                    moduleInstance.SubParameters = new ParameterInstanceList(
+                    ParameterInstance moduleParameter = lineParameterInstance.SubParameters[moduleIndex];
+                    moduleParameter.Name = String.Format("{0} {1}: {2}", Resources.CpxStrings._Module, moduleIndex, cpModules[lineIndex, moduleIndex].Text);
+                    moduleParameter.SubParameters = new ParameterInstanceList(
                         IniParser,
                         cpModules[lineIndex, moduleIndex].ParamAddresses,
-                        moduleInstance
+                        moduleParameter
                     );
                     // The new list is loaded from the slot's current value, so a value already
                     // stored is spread over the new sub-module's fields.
-                    moduleInstance.SubParameters.SetMemoryBlock(BitConverter.GetBytes(moduleInstance.Value));
+                    moduleParameter.SubParameters.SetMemoryBlock(BitConverter.GetBytes(moduleParameter.Value));
                 }
             }
 
