@@ -54,9 +54,9 @@ namespace Zallevia.CPX.Control
             {
                 // An item not in the list gives -1, which clears the selection rather than leaving
                 // it as it was.
-                int temp = baseList.IndexOf(value);
-                if (temp == _selectedIndex) return;
-                _selectedIndex = temp;
+                int index = baseList.IndexOf(value);
+                if (index == _selectedIndex) return;
+                _selectedIndex = index;
 
                 if (SelectedIndexChanged != null) SelectedIndexChanged(this, _selectedIndex);
                 if (SelectedItemChanged != null) SelectedItemChanged(this, SelectedItem);

@@ -19,8 +19,8 @@ namespace Zallevia.CPX.Control
             var errorList = new List<CpxValidationError>();
 
             // Two or more pneumatic interfaces are an error; one is allowed.
-            bool isPneumaticThere = list.Count(x => x.CPXIniModule.IsPneumaticInterface) > 1;
-            if (isPneumaticThere)
+            bool isTooManyPneumatic = list.Count(x => x.CPXIniModule.IsPneumaticInterface) > 1;
+            if (isTooManyPneumatic)
             {
                 errorList.Add(CpxValidationError.MoreThanOnePneumaticInterface);
             }
@@ -78,10 +78,10 @@ namespace Zallevia.CPX.Control
             else if (list.Count > 0)
             {
                 // Meaning it has a master
-                bool isAllModules = list.All(x => x.CPXIniModule.IsCPXEModule);
+                bool isAllCpxE = list.All(x => x.CPXIniModule.IsCPXEModule);
                 // This only applies when every module is CPX-E; in that case the master must be at
                 // index 0.
-                if (isAllModules && list[0].CPXIniModule.IsMasterModule == false)
+                if (isAllCpxE && list[0].CPXIniModule.IsMasterModule == false)
                 {
                     errorList.Add(CpxValidationError.CpxEMasterIsNotFirstModule);
                 }
