@@ -514,9 +514,9 @@ namespace Zallevia.CPX.Control
         {
             get
             {
-                var iODs = Globals2CI2DO.GetChannelIODescriptions(0, (int)modeCh0.Value, (int)encoderCh0.Value).ToList();
-                iODs.AddRange(Globals2CI2DO.GetChannelIODescriptions(1, (int)modeCh1.Value, (int)encoderCh1.Value));
-                return iODs.ToList();
+                var descriptions = Globals2CI2DO.GetChannelIODescriptions(0, (int)modeCh0.Value, (int)encoderCh0.Value).ToList();
+                descriptions.AddRange(Globals2CI2DO.GetChannelIODescriptions(1, (int)modeCh1.Value, (int)encoderCh1.Value));
+                return descriptions.ToList();
             }
         }
 
