@@ -251,7 +251,7 @@ namespace Zallevia.CPX.Control
                             p.Value = (Int64)intValue;
                         }
                     }
-                };
+                }
 
                 // Read serial number
                 Byte[] data;
