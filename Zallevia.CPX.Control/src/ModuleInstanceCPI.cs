@@ -88,8 +88,8 @@ namespace Zallevia.CPX.Control
         /// </summary>
         private void updateChannelSettings()
         {
-            int eBit = 0;
-            int aBit = 0;
+            int inputBits = 0;
+            int outputBits = 0;
             for (int lineIndex = 0; lineIndex < 4; lineIndex++)
             {
                 for (int moduleIndex = 0; moduleIndex < 4; moduleIndex++)
@@ -97,9 +97,9 @@ namespace Zallevia.CPX.Control
                     if (cpModules[lineIndex, moduleIndex].Channel != null)
                     {
                         if (cpModules[lineIndex, moduleIndex].Channel.InputCount > 0)
-                            eBit = (lineIndex + 1) * 32;
+                            inputBits = (lineIndex + 1) * 32;
                         if (cpModules[lineIndex, moduleIndex].Channel.OutputCount > 0)
-                            aBit = (lineIndex + 1) * 32;
+                            outputBits = (lineIndex + 1) * 32;
                     }
                 }
             }
@@ -109,7 +109,7 @@ namespace Zallevia.CPX.Control
             base.Channel = CPXIniModule.Channels.First(
                 delegate(CPXIniModuleChannel c)
                 {
-                    if (c.InputCount * c.InputWidth >= eBit && c.OutputCount * c.OutputWidth >= aBit)
+                    if (c.InputCount * c.InputWidth >= inputBits && c.OutputCount * c.OutputWidth >= outputBits)
                         return true;
                     else
                         return false;
