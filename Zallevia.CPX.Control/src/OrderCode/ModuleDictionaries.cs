@@ -82,8 +82,8 @@ namespace Zallevia.CPX.Control.OrderCode
                 if (_PLCisMaster == null)
                 {
                     // The PLC-master set includes controllers (5, 8, 9) but not remote I/O (6).
-                    int[] module_id = new int[] { 1, 2, 5, 7, 8, 9, 10, 11 };
-                    var curModules = AllModules.Where(x => module_id.Contains(x.ClassID));
+                    int[] classes = new int[] { 1, 2, 5, 7, 8, 9, 10, 11 };
+                    var curModules = AllModules.Where(x => classes.Contains(x.ClassID));
                     _PLCisMaster = this.getDictFromList(curModules);
                 }
                 return _PLCisMaster;
@@ -97,8 +97,8 @@ namespace Zallevia.CPX.Control.OrderCode
                 if (_FBisMaster == null)
                 {
                     // The fieldbus-master set includes remote I/O (6) but no controller classes.
-                    int[] module_id = new int[] { 1, 2, 6, 7, 10, 11 };
-                    var curModules = AllModules.Where(x => module_id.Contains(x.ClassID));
+                    int[] classes = new int[] { 1, 2, 6, 7, 10, 11 };
+                    var curModules = AllModules.Where(x => classes.Contains(x.ClassID));
                     _FBisMaster = this.getDictFromList(curModules);
                 }
                 return _FBisMaster;
